@@ -1,0 +1,243 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using syleVel.Options;
+using cylerelControls;
+using cylerelDSP;
+using DSPUtils;
+
+namespace syleVel
+{
+    public class ReaperTrack
+    {
+        private Guid m_trackID = Guid.Empty;
+        private string m_name = "";
+        private uint m_channels = 1; // By default, all tracks are created mono
+
+        public ReaperTrack(string name, uint channels)
+        {
+            m_name = name;
+            m_trackID = Guid.NewGuid();
+            m_channels = channels;
+        }
+
+        /// <summary>
+        /// Appends the opening lines of a track block at pos and leaves pos just past them, so the
+        /// caller can keep inserting in order. WriteEnd must be called later with the updated pos
+        /// to close the block.
+        /// </summary>
+        public void WriteStart(ref List<string> lines, ref int pos)
+        {
+            // Write track
+            lines.Insert(pos++, "  " + "<TRACK " + m_trackID.ToString("B"));
+            // The name is written between quotes as given; a name that holds a quote character
+            // would end the value early.
+            lines.Insert(pos++, "    " + "NAME \"" + m_name + "\"");
+            lines.Insert(pos++, "    " + "PEAKCOL 16576");
+            lines.Insert(pos++, "    " + "BEAT -1");
+            lines.Insert(pos++, "    " + "AUTOMODE 0");
+            lines.Insert(pos++, "    " + "VOLPAN 1 0 -1 -1 1");
+            lines.Insert(pos++, "    " + "MUTESOLO 0 0 0");
+            lines.Insert(pos++, "    " + "IPHASE 0");
+            lines.Insert(pos++, "    " + "ISBUS 0 0");
+            lines.Insert(pos++, "    " + "BUSCOMP 0 0");
+            lines.Insert(pos++, "    " + "SHOWINMIX 1 0.6667 0.5 1 0.5 0 0 0");
+            lines.Insert(pos++, "    " + "FREEMODE 0");
+            lines.Insert(pos++, "    " + "SEL 0");
+            lines.Insert(pos++, "    " + "REC 0 0 0 0 0 0 0");
+            lines.Insert(pos++, "    " + "VU 2");
+            lines.Insert(pos++, "    " + "TRACKHEIGHT 0 0 0");
+            lines.Insert(pos++, "    " + "INQ 0 0 0 0.5 100 0 0 100");
+            // The channel count comes from the constructor; a new track is mono unless the caller
+            // passes another count.
+            lines.Insert(pos++, "    " + "NCHAN " + m_channels.ToString());
+            lines.Insert(pos++, "    " + "FX 1");
+            // The same brace-formatted Guid is used on the TRACK header line and here, so the two
+            // always match for one track.
+            lines.Insert(pos++, "    " + "TRACKID " + m_trackID.ToString("B"));
+            lines.Insert(pos++, "    " + "PERF 0");
+            lines.Insert(pos++, "    " + "MIDIOUT -1");
+            lines.Insert(pos++, "    " + "MAINSEND 1 0");
+        }
+
+        /// <summary>
+        /// Closes the block opened by WriteStart. Each WriteStart needs exactly one WriteEnd, or
+        /// the project nesting breaks.
+        /// </summary>
+        public void WriteEnd(ref List<string> lines, ref int pos)
+        {
+            lines.Insert(pos++, "  " + ">");
+        }
+    }
+
+    /// <summary> 
+    /// This class provides utility functions to validate Reaper projects, to get the tracks and media path from a Reaper project and to get the Reaper settings
+    /// </summary>
+    public static class ReaperUtils
+    {
+        /// <summary>
+        /// Checks if a file is a Reaper project.
+        /// </summary>
+        /// <param name="projectFile">File to check.</param>
+        /// <param name="errorText">If the test fails, error text will contain a usable error message.</param>
+        public static bool IsValidProject(string projectFile, out string errorText)
+        {
+            // Every other reader in this class calls this check first, so a missing file or wrong
+            // header turns into an error message instead of an exception.
+            if (!File.Exists(projectFile))
+            {
+                errorText = "Cannot find the project file. Please make that it was not renamed, moved or deleted and that you have access rights";
+                return false;
+            }
+
+            StreamReader sr = null;
+            try
+            {
+                sr = new StreamReader(projectFile, Encoding.ASCII);
+            }
+            catch
+            {
+                errorText = "Cannot open the project file. Please make sure that you have access rights.";
+                return false;
+            }
+
+            // Only the first line is read. A project is recognised by its header alone, and an
+            // empty file gives null here and counts as invalid.
+            string firstLine = sr.ReadLine();
+            // Closed right away, because callers open the same file again for a full read.
+            sr.Close();
+
+            if (firstLine == null || !firstLine.StartsWith("<REAPER_PROJECT"))
+            {
+                errorText = "Cannot find the Reaper header in the project file. Please make sure this file is a Reaper project.";
+                return false;
+            }
+
+            errorText = "";
+            return true;
+        }
+
+        /// <summary>
+        /// Retrieves track names contained in a Reaper project.
+        /// </summary>
+        /// <param name="projectFile">Source project file.</param>
+        /// <param name="errorText">If the return value is null, this will contain a usable error message.</param>
+        /// <exception cref="IOException">Can throw several exceptions if file access fails.</exception>
+        public static List<string> GetTrackNames(string projectFile, out string errorText)
+        {
+            if (!IsValidProject(projectFile, out errorText))
+            {
+                return null;
+            }
+
+            //
+            // Since track names is the only thing we're interested in, we don't do a full parsing and just check
+            //  for <TRACK labels, and read the following lines to find the name. The name is the line right after <TRACK.
+            List<string> trackNames = new List<string>();
+            StreamReader sr = new StreamReader(projectFile, Encoding.ASCII);
+            string line = "";
+            uint trackNumber = 0;
+            while ((line = sr.ReadLine()) != null)
+            {
+                // Contains, not StartsWith, so an indented "<TRACK" line still matches, and so
+                // does any line that has the text anywhere in it.
+                if (line.Contains("<TRACK"))
+                {
+                    trackNumber++;
+
+                    // This assumes the NAME line comes straight after the track header. If the
+                    // file ends just after "<TRACK", ReadLine returns null and this throws.
+                    string trackName = sr.ReadLine().Trim();
+                    // Drops the four characters of "NAME". For example, `NAME "Drums"` becomes `
+                    // "Drums"`, and the trim below turns it into Drums.
+                    trackName = trackName.Remove(0, 4);
+                    trackName = trackName.Trim(new char[] { ' ', '"' });
+                    // trackNumber counts from 1, so the first track gets 1 here no matter what its
+                    // name is.
+                    trackName = ReaperExporter.GetFriendlyTrackName(trackName, trackNumber);
+                    trackNames.Add(trackName);
+                }
+            }
+            sr.Close();
+            errorText = "";
+            return trackNames;
+        }
+
+        /// <summary>
+        /// Returns false only when the settings file cannot be read. If the key is missing, the
+        /// result is still true, with copyImportedMedia left false.
+        /// </summary>
+        public static bool GetReaperSettings(out bool copyImportedMedia, out string errorText)
+        {
+            // Get path to Reaper.ini
+            string reaperIniPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\REAPER\\REAPER.ini";
+
+            // Open and read the .ini
+            copyImportedMedia = false;
+            string[] reaperIniContents = null;
+            try
+            {
+                reaperIniContents = File.ReadAllLines(reaperIniPath);
+            }
+            catch
+            {
+                errorText = "Could not read Reaper settings file.";
+                return false;
+            }
+
+            for (int i = 0; i < reaperIniContents.Count(); i++)
+            {
+                string line = reaperIniContents[i];
+                // Only the first line starting with copyimpmedia is used. Any value other than
+                // exactly 1 after the '=' leaves the flag false.
+                if (line.StartsWith("copyimpmedia"))
+                {
+                    // A line that has the prefix but no '=' makes index 1 fall outside the array
+                    // and throws.
+                    if (line.Split('=')[1].Trim() == "1")
+                    {
+                        copyImportedMedia = true;
+                    }
+                    break;
+                }
+            }
+
+            errorText = "";
+            return true;
+        }
+
+        public static bool GetMediaPath(string projectFile, out string mediaPath, out string errorText)
+        {
+            errorText = "";
+            mediaPath = "";
+
+            // errorText is set before this check, so it stays empty on every path that returns
+            // true.
+            if (!ReaperUtils.IsValidProject(projectFile, out errorText))
+            {
+                return false;
+            }
+
+            StreamReader sr = new StreamReader(projectFile, Encoding.ASCII);
+            string line = "";
+            while ((line = sr.ReadLine()) != null)
+            {
+                // Stops at the first line containing RECORD_PATH. If none is found, mediaPath
+                // stays empty and the method still returns true.
+                if (line.Contains("RECORD_PATH"))
+                {
+                    // Drops the eleven characters of "RECORD_PATH" from the trimmed line before
+                    // the spaces and quotes are trimmed off.
+                    mediaPath = line.Trim().Remove(0, 11);
+                    mediaPath = mediaPath.Trim(new char[] { ' ', '"' });
+                    break;
+                }
+            }
+            sr.Close();
+            return true;
+        }
+    }
+}
