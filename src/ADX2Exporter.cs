@@ -5,8 +5,6 @@ using System.Xml;
 using System.IO;
 using System.Linq;
 
-using cyleRelDSP;
-using cyleRelTools;
 
 namespace syleVel
 {
@@ -700,7 +698,7 @@ namespace syleVel
                 m_writer.WriteAttributeString("Comment", m_options.Comments.CueComment);
             m_writer.WriteAttributeString("CueID", index.ToString());
             m_writer.WriteAttributeString("SynthType", m_options.TypeOfCue.ToString());
-            if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.NoneAndPlay)
+            if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.Normal)
                 m_writer.WriteAttributeString("SilentMode", m_options.CueVoiceBehaviour.ToString());
             m_writer.WriteAttributeString("DisplayUnit", "Frame5994");
             m_writer.WriteAttributeString("Volume", m_options.CueVolume.ToString("N2"));
@@ -1121,7 +1119,7 @@ namespace syleVel
             }
             cue.SetAttribute("CueID", index.ToString());
             cue.SetAttribute("SynthType", m_options.TypeOfCue.ToString());
-            if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.NoneAndPlay)
+            if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.Normal)
                 cue.SetAttribute("SilentMode", m_options.CueVoiceBehaviour.ToString());            
             cue.SetAttribute("DisplayUnit", "Frame5994");
             cue.SetAttribute("Volume", m_options.CueVolume.ToString("N2"));
@@ -1956,7 +1954,7 @@ namespace syleVel
             // work units and material info files.
             if (m_options.Version < ADX2Utils.Version_2)
             {
-                if (m_options.Mode == ADX2Options.ProjectMode.Export)
+                if (m_options.Mode == ADX2Options.ProjectMode.New)
                 {
                     if (ExportNewProject(fileNames, out errorText) == false)
                         return false;
@@ -2460,7 +2458,7 @@ namespace syleVel
             m_writer.WriteAttributeString("OrcaName", Path.GetFileNameWithoutExtension(fileName));
             m_writer.WriteAttributeString("CueID", index.ToString());
             m_writer.WriteAttributeString("SynthType", m_options.TypeOfCue.ToString());
-            if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.NoneAndPlay)
+            if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.Normal)
                 m_writer.WriteAttributeString("SilentMode", m_options.CueVoiceBehaviour.ToString());            
             m_writer.WriteAttributeString("DisplayUnit", "Frame5994");
             m_writer.WriteAttributeString("Volume", m_options.CueVolume.ToString("N2"));
@@ -2567,7 +2565,7 @@ namespace syleVel
 
             // Only a new export creates the materials folder; insert mode expects the project's
             // folder to exist already.
-            if (m_options.Mode == ADX2Options.ProjectMode.Export)
+            if (m_options.Mode == ADX2Options.ProjectMode.New)
             {
                 try
                 {

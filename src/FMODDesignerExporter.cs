@@ -6,11 +6,6 @@ using System.Text;
 using System.Linq;
 using System.Media;
 using System.Windows.Forms;
-using syleVel.EventArguments;
-using syleVel.Options;
-using cylerelControls;
-using cylerelDSP;
-using DSPUtils;
 
 namespace syleVel
 {

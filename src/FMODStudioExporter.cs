@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Xml;
 using System.Collections.Generic;
-using cylerelIo.AudioFile;
 using System.IO;
 
 namespace syleVel

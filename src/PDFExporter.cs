@@ -7,11 +7,10 @@ using cylerel;
 using cylerel.Controls;
 using cylerel.DSP.Window;
 
-using PdfSharp.Pdf;
-using PdfSharp.Drawing;
-using PdfSharp;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Drawing;
+using PdfSharpCore;
 
-using cylerelIo;
 
 namespace syleVel
 {
@@ -32,10 +31,9 @@ namespace syleVel
             if (options.Type == PDFOptions.DocumentType.Waveforms)
             {
                 // The check allows 1 to 9, which is the number of layouts AddSamplesPage defines.
-                // The message text says 10, but 10 is rejected.
                 if (options.SamplesPerPage < 1 || options.SamplesPerPage > 9)
                 {
-                    throw (new Exception("The number of waveforms per page must be between 1 and 10."));
+                    throw (new Exception("The number of waveforms per page must be between 1 and 9."));
                 }
             }
 
@@ -365,7 +363,7 @@ namespace syleVel
                 // Each thumbnail is rendered to a 1024 by 1024 bitmap and then scaled into its
                 // page area by DrawImage. A border is drawn onto the bitmap before it is placed.
                 System.Drawing.Rectangle signalRect = new System.Drawing.Rectangle(0, 0, 1024, 1024);
-                System.Drawing.Bitmap signalBmp = SignalDisplayRenderer.Render(gfx.Graphics, ref signalRect, ref signalParams);
+                System.Drawing.Bitmap signalBmp = SignalDisplayRenderer.Render(null, ref signalRect, ref signalParams);
                 System.Drawing.Graphics.FromImage(signalBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
                
                                 
@@ -441,7 +439,7 @@ namespace syleVel
             signalParams.ColorPreset = options.WaveColors;
 
             System.Drawing.Rectangle signalRect = new System.Drawing.Rectangle(0, 0, 1024, 1024);
-            System.Drawing.Bitmap signalBmp = SignalDisplayRenderer.Render(gfx.Graphics, ref signalRect, ref signalParams);
+            System.Drawing.Bitmap signalBmp = SignalDisplayRenderer.Render(null, ref signalRect, ref signalParams);
             System.Drawing.Graphics.FromImage(signalBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
 
             double x = grid[0, 0];
@@ -466,7 +464,7 @@ namespace syleVel
 
             // The same 1024 by 1024 rectangle is reused so that all three images have the same
             // size.
-            System.Drawing.Bitmap spectrogramBmp = SpectrogramDisplayRenderer.Render(gfx.Graphics, ref signalRect, ref spectrogramParams, 1);
+            System.Drawing.Bitmap spectrogramBmp = SpectrogramDisplayRenderer.Render(null, ref signalRect, ref spectrogramParams, 1);
             System.Drawing.Graphics.FromImage(spectrogramBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
 
             x = grid[1, 0];
@@ -481,7 +479,7 @@ namespace syleVel
             spectralBandsParameters.Spectrogram = spectrogram;
             spectralBandsParameters.AnalysisSettings.NumBands = 20;
             spectralBandsParameters.ColorPreset = options.SpectralBandsColors;
-            System.Drawing.Bitmap spectralBandsBmp = SpectralBandsDisplayRenderer.Render(gfx.Graphics, ref signalRect, ref spectralBandsParameters);
+            System.Drawing.Bitmap spectralBandsBmp = SpectralBandsDisplayRenderer.Render(null, ref signalRect, ref spectralBandsParameters);
             System.Drawing.Graphics.FromImage(spectralBandsBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
 
             x = grid[2, 0];

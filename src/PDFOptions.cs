@@ -8,7 +8,6 @@ using cylerel;
 using cylerel.Controls;
 using cylerel.DSP.Window;
 
-using cylerelIo;
 
 namespace syleVel
 {

@@ -1,4 +1,4 @@
-using PdfSharp.Drawing;
+using PdfSharpCore.Drawing;
 using cylerel.Controls;
 using System.Drawing;
 
@@ -41,8 +41,14 @@ namespace syleVel {
 
 		// --------------------------------------------------------
 
+		private static XImage ToXImage(Image img) {
+			System.IO.MemoryStream png = new System.IO.MemoryStream();
+			img.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			return XImage.FromStream(() => new System.IO.MemoryStream(png.ToArray()));
+		}
+
 		public static void DrawImage(XGraphics gfx, Image img) {
-			XImage xImg = XImage.FromGdiPlusImage(img);
+			XImage xImg = ToXImage(img);
 
 			// Centres the image using XImage.Size, while the draw below sizes it from pixels at 72
 			// points per inch.
@@ -57,7 +63,7 @@ namespace syleVel {
 		}
 
 		public static void DrawImage(XGraphics gfx, Image img, double posx, double posy) {
-			XImage xImg = XImage.FromGdiPlusImage(img);
+			XImage xImg = ToXImage(img);
 
 			double width = xImg.PixelWidth * 72.0 / xImg.HorizontalResolution;
 			double height = xImg.PixelHeight * 72.0 / xImg.HorizontalResolution;
@@ -70,7 +76,7 @@ namespace syleVel {
 		}
 
 		public static void DrawImage(XGraphics gfx, Image img, double posx, double posy, double width, double height) {
-			XImage xImg = XImage.FromGdiPlusImage(img);
+			XImage xImg = ToXImage(img);
 			double x = gfx.PageSize.Width * posx;
 			double y = gfx.PageSize.Height * posy;
 			double w = gfx.PageSize.Width * width;

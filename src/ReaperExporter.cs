@@ -4,10 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using syleVel.Options;
-using cylerelControls;
-using cylerelDSP;
-using DSPUtils;
 
 namespace syleVel
 {
@@ -70,6 +66,125 @@ namespace syleVel
         public void WriteEnd(ref List<string> lines, ref int pos)
         {
             lines.Insert(pos++, "  " + ">");
+        }
+    }
+
+    /// <summary>
+    /// Adds one track per sound to a Reaper project (.RPP), each holding one item that plays the
+    /// file from position 0. A missing project file is written anew.
+    /// </summary>
+    public class ReaperExporter
+    {
+        public bool Export(string[] fileNames, ReaperOptions options, out string errorText)
+        {
+            AudioExporter.OnNewCompletionPercentage(0);
+            string projectFile = options.ExportPath;
+
+            List<string> lines;
+            if (File.Exists(projectFile))
+            {
+                if (!ReaperUtils.IsValidProject(projectFile, out errorText))
+                    return false;
+                lines = File.ReadAllLines(projectFile, Encoding.ASCII).ToList();
+            }
+            else
+            {
+                lines = new List<string> { "<REAPER_PROJECT 0.1 \"5.0\" 0", ">" };
+            }
+
+            // Imported media goes into the project's media path when Reaper is set to copy it.
+            bool copyMedia;
+            string mediaPath = "";
+            if (ReaperUtils.GetReaperSettings(out copyMedia, out errorText) && copyMedia && File.Exists(projectFile))
+            {
+                ReaperUtils.GetMediaPath(projectFile, out mediaPath, out errorText);
+                if (mediaPath != "" && !Path.IsPathRooted(mediaPath))
+                    mediaPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(projectFile)), mediaPath);
+            }
+
+            // The new tracks go in before the project's final ">" line.
+            int pos = lines.FindLastIndex(l => l.Trim() == ">");
+            if (pos < 0) pos = lines.Count;
+
+            AudioExporter.OnNewPerformedTask("Adding the sound files to the Reaper project...");
+            for (int i = 0; i < fileNames.Length; i++)
+            {
+                if (AudioExporter.Cancelled)
+                {
+                    errorText = "Export cancelled by the user.";
+                    return false;
+                }
+
+                string fileName = fileNames[i];
+                AudioFile header = AudioUtils.GetAudioHeader(fileName);
+                if (header == null)
+                {
+                    errorText = "Could not read the audio file: " + fileName;
+                    return false;
+                }
+
+                string source = fileName;
+                if (copyMedia && mediaPath != "")
+                {
+                    try
+                    {
+                        Directory.CreateDirectory(mediaPath);
+                        source = Path.Combine(mediaPath, Path.GetFileName(fileName));
+                        File.Copy(fileName, source, true);
+                    }
+                    catch (Exception)
+                    {
+                        errorText = "Unable to copy the file '" + fileName + "' into '" + mediaPath + "'.";
+                        return false;
+                    }
+                }
+
+                string name = Path.GetFileNameWithoutExtension(fileName);
+                ReaperTrack track = new ReaperTrack(name, header.Channels);
+                track.WriteStart(ref lines, ref pos);
+                WriteItem(ref lines, ref pos, name, source, (double)header.Frames / header.SampleRate);
+                track.WriteEnd(ref lines, ref pos);
+
+                AudioExporter.OnNewCompletionPercentage((float)(i + 1) * 95 / fileNames.Length);
+            }
+
+            try
+            {
+                File.WriteAllLines(projectFile, lines.ToArray(), Encoding.ASCII);
+            }
+            catch (Exception)
+            {
+                errorText = "Could not write the file: " + projectFile;
+                return false;
+            }
+
+            AudioExporter.OnNewCompletionPercentage(100);
+            errorText = "Export successful.";
+            return true;
+        }
+
+        private static void WriteItem(ref List<string> lines, ref int pos, string name, string source, double length)
+        {
+            string ext = Path.GetExtension(source).ToLower();
+            string type = ext == ".mp3" ? "MP3" : ext == ".ogg" ? "VORBIS" : ext == ".flac" ? "FLAC" : "WAVE";
+
+            lines.Insert(pos++, "    " + "<ITEM");
+            lines.Insert(pos++, "      " + "POSITION 0");
+            lines.Insert(pos++, "      " + "LENGTH " + length.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            lines.Insert(pos++, "      " + "NAME \"" + name + "\"");
+            lines.Insert(pos++, "      " + "IGUID " + Guid.NewGuid().ToString("B"));
+            lines.Insert(pos++, "      " + "<SOURCE " + type);
+            lines.Insert(pos++, "        " + "FILE \"" + source + "\"");
+            lines.Insert(pos++, "      " + ">");
+            lines.Insert(pos++, "    " + ">");
+        }
+
+        /// <summary>
+        /// The track's name, or "Track N" when it has none, as Reaper shows an unnamed track.
+        /// </summary>
+        public static string GetFriendlyTrackName(string name, uint trackNumber)
+        {
+            return name == "" ? "Track " + trackNumber.ToString() : name;
         }
     }
 
