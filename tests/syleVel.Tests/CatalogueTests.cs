@@ -1,0 +1,73 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UglyToad.PdfPig;
+using Xunit;
+
+namespace syleVel.Tests
+{
+    /// <summary>Jobs 12 and 13: PDF and HTML catalogues.</summary>
+    public class CatalogueTests
+    {
+        private static string[] PageTexts(string pdf)
+        {
+            using (PdfDocument document = PdfDocument.Open(pdf))
+                return document.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToArray();
+        }
+
+        [Fact]
+        public void PdfWaveformCatalogueHasHeaderListingAndSamplePages()
+        {
+            string folder = TestFiles.NewFolder();
+            string[] files = Enumerable.Range(1, 5).Select(i => TestFiles.Wav(folder, "s" + i + ".wav")).ToArray();
+            PDFOptions options = new PDFOptions { ExportPath = Path.Combine(folder, "c.pdf"), RunEditorAfterExport = false,
+                Type = PDFOptions.DocumentType.Waveforms, SamplesPerPage = 4, Title = "Catalogue" };
+            string error;
+            Assert.True(AudioExporter.Export(files, options, out error), error);
+
+            string[] pages = PageTexts(options.ExportPath);
+            Assert.Equal(4, pages.Length);
+            Assert.Contains("Catalogue", pages[0]);
+            Assert.All(files, f => Assert.Contains("s" + f[f.Length - 5], pages[1]));
+            Assert.Contains("s5", pages[3]);
+        }
+
+        [Fact]
+        public void PdfAnalysesReportThePeakAndCentroidOfEachSine()
+        {
+            string folder = TestFiles.NewFolder();
+            string low = TestFiles.Wav(folder, "low.wav", frames: 22050, channels: 1, frequency: 1000);
+            string high = TestFiles.Wav(folder, "high.wav", frames: 22050, channels: 1, frequency: 4000);
+            PDFOptions options = new PDFOptions { ExportPath = Path.Combine(folder, "a.pdf"), RunEditorAfterExport = false,
+                Type = PDFOptions.DocumentType.Analyses, DisplayListing = false };
+            string error;
+            Assert.True(AudioExporter.Export(new[] { low, high }, options, out error), error);
+
+            float[][] figures = PageTexts(options.ExportPath).Skip(1).Select(text => new[] { @"dB at ([0-9.]+) Hz", @"centroid at ([0-9.]+) Hz" }
+                .Select(pattern => float.Parse(Regex.Match(text, pattern).Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).ToArray();
+            Assert.Equal(2, figures.Length);
+            Assert.InRange(figures[0][0], 960, 1040);
+            Assert.InRange(figures[1][0], 3960, 4040);
+            // Hamming leakage over all bins lifts the centroid above the tone.
+            Assert.InRange(figures[0][1], 1000, 1500);
+            Assert.InRange(figures[1][1] - figures[0][1], 2500, 3100);
+        }
+
+        [Fact]
+        public void HtmlCatalogueHasAnIndexPagesPicturesAndCopies()
+        {
+            string source = TestFiles.NewFolder(), target = TestFiles.NewFolder();
+            string[] files = Enumerable.Range(1, 3).Select(i => TestFiles.Wav(source, "h" + i + ".wav")).ToArray();
+            HTMLOptions options = new HTMLOptions { ExportPath = target, RunEditorAfterExport = false, SamplesPerPage = 2, CopyFilesLocally = true };
+            string error;
+            Assert.True(AudioExporter.Export(files, options, out error), error);
+
+            Assert.Equal(new[] { "index.htm", "page1.htm", "page2.htm" }, Directory.GetFiles(target, "*.htm").Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "h1.jpg", "h2.jpg", "h3.jpg" }, Directory.GetFiles(Path.Combine(target, "Images")).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "h1.wav", "h2.wav", "h3.wav" }, Directory.GetFiles(Path.Combine(target, "Audio")).Select(Path.GetFileName).OrderBy(n => n));
+            string page2 = File.ReadAllText(Path.Combine(target, "page2.htm"));
+            Assert.Contains("h3.jpg", page2);
+            Assert.Contains("h3.wav", page2);
+        }
+    }
+}
