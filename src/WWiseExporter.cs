@@ -53,6 +53,13 @@ namespace syleVel
         return false;
       }
 
+      m_busses = WwiseUtils.GetBusses(m_options.ExportPath);
+      if (m_busses == null || m_busses.Count == 0)
+      {
+        errorText = "Could not find a single bus.";
+        return false;
+      }
+
       AudioExporter.OnNewPerformedTask("Copying sound files into the project folder...");
       if (AudioExporter.Cancelled)
       {
@@ -202,7 +209,7 @@ namespace syleVel
         errorText = "Could not locate work units in the Actor-Mixer hierarchy.";
         return false;
       }
-      else if (workUnits.Contains(m_options.NewWorkUnitName))
+      else if (workUnits.Select(Path.GetFileName).Contains(m_options.NewWorkUnitName))
       {
         errorText = "The work unit '" + m_options.NewWorkUnitName + "' already exists in this project.";
         return false;
@@ -479,8 +486,8 @@ namespace syleVel
       m_writer.WriteStartDocument();
       m_writer.WriteStartElement("WwiseDocument");
       m_writer.WriteAttributeString("Type", "WorkUnit");
-      // In this mode the document ID is the GUID passed down as the work unit ID for event
-      // references. The other modes pass the WorkUnit element's ID.
+      // The document and its WorkUnit element share one ID, passed down as the work unit ID for
+      // event references.
       Guid guid = Guid.NewGuid();
       m_writer.WriteAttributeString("ID", "{" + guid.ToString() + "}");
       m_writer.WriteAttributeString("SchemaVersion", m_schemaVersion.ToString());
@@ -489,7 +496,7 @@ namespace syleVel
 
       m_writer.WriteStartElement("WorkUnit");
       m_writer.WriteAttributeString("Name", m_options.NewWorkUnitName);
-      m_writer.WriteAttributeString("ID", "{" + Guid.NewGuid().ToString() + "}");
+      m_writer.WriteAttributeString("ID", "{" + guid.ToString() + "}");
       m_writer.WriteAttributeString("PersistMode", "Standalone");
 
       WriteComment(m_options.Comments.WorkUnitComment);
@@ -520,8 +527,9 @@ namespace syleVel
       m_writer.WriteStartElement("WwiseDocument");
       m_writer.WriteAttributeString("Type", "WorkUnit");
 
-      //The XML Guid of the parent element is not the work unit's ID: it is a Guid that has nothing to do with this export
-      m_writer.WriteAttributeString("ID", "{" + Guid.NewGuid().ToString() + "}");
+      //The document and its WorkUnit element share the work unit's ID
+      Guid workUnitGuid = Guid.NewGuid();
+      m_writer.WriteAttributeString("ID", "{" + workUnitGuid.ToString() + "}");
       m_writer.WriteAttributeString("SchemaVersion", m_schemaVersion.ToString());
 
       m_writer.WriteStartElement("AudioObjects");
@@ -530,7 +538,6 @@ namespace syleVel
       m_writer.WriteAttributeString("Name", m_options.NewWorkUnitName);
 
       //This is the Work unit ID: the folder should the same name and guid as the work unit in the Wwise import panel
-      Guid workUnitGuid = Guid.NewGuid();
       m_writer.WriteAttributeString("ID", "{" + workUnitGuid.ToString() + "}");
       m_writer.WriteAttributeString("PersistMode", "Standalone");
 
@@ -594,14 +601,14 @@ namespace syleVel
       m_writer.WriteStartDocument();
       m_writer.WriteStartElement("WwiseDocument");
       m_writer.WriteAttributeString("Type", "WorkUnit");
-      m_writer.WriteAttributeString("ID", "{" + Guid.NewGuid().ToString() + "}");
+      Guid myGuid = Guid.NewGuid();
+      m_writer.WriteAttributeString("ID", "{" + myGuid.ToString() + "}");
       m_writer.WriteAttributeString("SchemaVersion", m_schemaVersion.ToString());
 
       m_writer.WriteStartElement("AudioObjects");
 
       m_writer.WriteStartElement("WorkUnit");
       m_writer.WriteAttributeString("Name", m_options.NewWorkUnitName);
-      Guid myGuid = Guid.NewGuid();
       m_writer.WriteAttributeString("ID", "{" + myGuid.ToString() + "}");
       m_writer.WriteAttributeString("PersistMode", "Standalone");
 
@@ -644,14 +651,14 @@ namespace syleVel
         m_writer.WriteStartDocument();
         m_writer.WriteStartElement("WwiseDocument");
         m_writer.WriteAttributeString("Type", "WorkUnit");
-        m_writer.WriteAttributeString("ID", "{" + Guid.NewGuid().ToString() + "}");
+        Guid myGuid = Guid.NewGuid();
+        m_writer.WriteAttributeString("ID", "{" + myGuid.ToString() + "}");
         m_writer.WriteAttributeString("SchemaVersion", m_schemaVersion.ToString());
 
         m_writer.WriteStartElement("AudioObjects");
 
         m_writer.WriteStartElement("WorkUnit");
         m_writer.WriteAttributeString("Name", folder.Key);
-        Guid myGuid = Guid.NewGuid();
         m_writer.WriteAttributeString("ID", "{" + myGuid.ToString() + "}");
         m_writer.WriteAttributeString("PersistMode", "Standalone");
 
@@ -949,9 +956,8 @@ namespace syleVel
         m_writer.WriteStartElement("Reference");
         m_writer.WriteAttributeString("Name", "OutputBus");
         m_writer.WriteStartElement("ObjectRef");
-        // m_busses is only loaded by ExportDialogue and is kept on the instance afterward. A
-        // sound-effect export on a fresh instance therefore always routes to the Master Audio Bus,
-        // which also needs m_guidMasterAudioBus and m_guidDefaultWorkUnit to have been read first.
+        // Both exports load m_busses; with no BusName the routing goes to the Master Audio Bus,
+        // which needs m_guidMasterAudioBus and m_guidDefaultWorkUnit to have been read first.
         if (m_busses == null || m_options.BusName == "")
         {
           //Write Master Audio Bus
@@ -1231,7 +1237,7 @@ namespace syleVel
         if (sourceToLanguage[language] != "")
         {
           m_writer.WriteStartElement("ActiveSource");
-          m_writer.WriteAttributeString("Name", sourceToLanguage[language]);
+          m_writer.WriteAttributeString("Name", Path.GetFileNameWithoutExtension(sourceToLanguage[language]));
           WriteGUID(sourceToGuid[language]);
           m_writer.WriteAttributeString("Platform", "Linked");
           m_writer.WriteEndElement();
@@ -1267,8 +1273,7 @@ namespace syleVel
 
       m_writer.WriteStartElement("WorkUnit");
       m_writer.WriteAttributeString("Name", m_options.NewWorkUnitName);
-      // The event work unit reuses guidWU as its element ID, so here the document ID and the
-      // WorkUnit ID are the same value. The actor-mixer work units instead get two separate GUIDs.
+      // The event work unit reuses guidWU as its element ID, as the actor-mixer work units do.
       m_writer.WriteAttributeString("ID", "{" + guidWU.ToString() + "}");
       m_writer.WriteAttributeString("PersistMode", "Standalone");
 
