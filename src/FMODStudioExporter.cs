@@ -92,8 +92,7 @@ namespace syleVel
                 // failure the step's own message is kept.
                 errorText = "Export successful";
             }
-            // The return value is always true, so callers learn the outcome only from errorText.
-            return (true);
+            return (exportSucceeded);
         }
 
         // export to FMODStudio version < v1.7
@@ -371,7 +370,7 @@ namespace syleVel
                     string fullAudioFolderName = "";
                     // The folder name must end with "/" so it joins the file name as a path. For
                     // example, "SFX" and "a.wav" give Assets/SFX/a.wav.
-                    if (m_options.AudioFolderName != "Main Folder")
+                    if (m_options.AudioFolderName != "Main Folder" && m_options.AudioFolderName != "")
                     {
                         fullAudioFolderName = m_options.AudioFolderName;
                         if (fullAudioFolderName.EndsWith("/") == false)
@@ -720,7 +719,7 @@ namespace syleVel
                     if (FMODStudioUtils.IsEqualOrOverVersion_1_8(m_options.Version))
                     {
                         string fullAudioFolderName = "";
-                        if (m_options.AudioFolderName != "Main Folder")
+                        if (m_options.AudioFolderName != "Main Folder" && m_options.AudioFolderName != "")
                         {
                             fullAudioFolderName = m_options.AudioFolderName;
                             if (fullAudioFolderName.EndsWith("/") == false)
@@ -2107,6 +2106,10 @@ namespace syleVel
             {
                 m_writer.WriteAttributeString("serializationModel", "Studio.01.10.00");
             }
+            else if (m_options.Version == FMODStudioUtils.Version_2_0)
+            {
+                m_writer.WriteAttributeString("serializationModel", "Studio.02.00.00");
+            }
         }
 
         // close the studio element
@@ -2208,7 +2211,8 @@ namespace syleVel
                     || m_options.Version == FMODStudioUtils.Version_1_7
                     || m_options.Version == FMODStudioUtils.Version_1_8
                     || m_options.Version == FMODStudioUtils.Version_1_9
-                    || m_options.Version == FMODStudioUtils.Version_1_10)
+                    || m_options.Version == FMODStudioUtils.Version_1_10
+                    || m_options.Version == FMODStudioUtils.Version_2_0)
                 {
                     WriteRelationship("folder", m_guidBankMasterFolder);
                     WriteRelationship("buildSettings", guidBuildSetting);

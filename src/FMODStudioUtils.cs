@@ -47,11 +47,13 @@ namespace syleVel
                     // Only the first attribute of the root element is checked.
                     // "managedObjectVersionString" marks the 1.2 layout. Otherwise the first 7
                     // characters of the serializationModel value are dropped before the rest is
-                    // parsed as a version.
+                    // parsed as a version; 1.4 projects are written as model 01.03.01.
                     if (rootNode.Attributes[0].Name == "managedObjectVersionString")
-                        version = new Version(1, 2, 0, 0);
+                        version = Version_1_2;
                     else if (rootNode.Attributes[0].Name == "serializationModel")
                         version = new Version(rootNode.Attributes[0].Value.Remove(0, 7));
+                    if (version == new Version(1, 3, 1))
+                        version = Version_1_4;
                 }
                 catch (Exception)
                 {
@@ -401,7 +403,8 @@ namespace syleVel
                                 {
                                     if (propertyNode.Attributes["name"].Value == "assetPath")
                                     {
-                                        string folderName = propertyNode.SelectSingleNode("value").InnerText;
+                                        // Keyed by the folder name without the trailing "/" of the assetPath.
+                                        string folderName = propertyNode.SelectSingleNode("value").InnerText.TrimEnd('/');
 
                                         Guid temp = Guid.Empty;
                                         if (!audioFolderList.TryGetValue(folderName, out temp))
