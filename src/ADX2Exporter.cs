@@ -49,6 +49,14 @@ namespace syleVel
             // Get work unit folder
             string workUnitsFolder = GetWorkUnitsFolder();
 
+            // Get global settings
+            m_globalSettings = ADX2Utils.GetGlobalSettings(m_options.ExportPath);
+            if (m_globalSettings == null)
+            {
+                errorText = "Could not read the global settings.";
+                return false;
+            }
+
             // Verify if new work unit 
             bool bNewWorkUnit = Array.IndexOf(ADX2Utils.GetWorkUnitNames(m_options.ExportPath), m_options.WorkUnitName) == -1;
 
@@ -84,7 +92,7 @@ namespace syleVel
             else
             {
                 // Modify the work unit
-                if (m_options.Organization == ADX2Options.CueOrganization.OneCuePerSound)
+                if (m_options.Organization == ADX2Options.CueOrganization.MaterialsOnly)
                     m_bWorkUnitUseLocalMaterials = ADX2Utils.AreWorkUnitMaterialsLocal(m_options.WorkUnitName, m_options.ExportPath);
                 else
                     UpdateWorkUnit(workUnitsFolder);
@@ -559,7 +567,7 @@ namespace syleVel
             m_writer.WriteEndElement(); // end reference folder element
 
             WriteOrcaElementStart("CueSheetFolder", "CriMw.CriAtomCraft.AcCore.AcOoCueSheetFolder");
-            // CreateCueSheet writes nothing in one-cue-per-sound mode, so a new work unit then
+            // CreateCueSheet writes nothing for a materials-only export, so a new work unit then
             // gets an empty cue sheet folder.
             if (CreateCueSheet(out errorText) == false)
                 return false;
@@ -711,7 +719,7 @@ namespace syleVel
 
         private bool CreateCueSheet(out string errorText)
         {
-            if (m_options.Organization == ADX2Options.CueOrganization.OneCuePerSound)
+            if (m_options.Organization == ADX2Options.CueOrganization.MaterialsOnly)
             {
                 errorText = "";
                 return true;
@@ -1172,7 +1180,7 @@ namespace syleVel
             else
                 fileName = Path.GetFileName(fileName);
 
-            if (m_options.LocalMaterials == true)
+            if (m_bWorkUnitUseLocalMaterials == true)
             {
                 if (m_options.MaterialsSubFolder == "")
                     soundWave.SetAttribute("LinkWaveform", "/CriAtomCraftV2Root/" + m_workUnitsFolderName + "/" + m_options.WorkUnitName + "_MaterialInfo/MaterialRootFolder/" + fileName);
@@ -1295,7 +1303,7 @@ namespace syleVel
             else
             {
                 // Modify the existing work unit
-                if (m_options.Organization == ADX2Options.CueOrganization.OneCuePerSound)
+                if (m_options.Organization == ADX2Options.CueOrganization.MaterialsOnly)
                     m_bWorkUnitUseLocalMaterials = ADX2Utils.AreWorkUnitMaterialsLocal(m_options.WorkUnitName, m_options.ExportPath);
                 else
                     UpdateWorkUnit(workUnitsFolder);
@@ -2512,9 +2520,8 @@ namespace syleVel
 
         private void WriteCueSheet(string projectName, string[] fileNames)
         {
-            // This early return means the loop below never sees one-cue-per-sound, so old-format
-            // projects get cue sheets only for one cue with all sounds.
-            if (m_options.Organization == ADX2Options.CueOrganization.OneCuePerSound)
+            // A materials-only export writes no cue sheet.
+            if (m_options.Organization == ADX2Options.CueOrganization.MaterialsOnly)
                 return;
 
             AudioExporter.OnNewPerformedTask("Writing the cue sheet...");
