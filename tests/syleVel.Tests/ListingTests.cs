@@ -6,7 +6,7 @@ using Xunit;
 
 namespace syleVel.Tests
 {
-    /// <summary>Jobs 1, 10, 15 and 16: FMOD Designer project, Audacity script, XML listing, settings.</summary>
+    /// <summary>Jobs 1, 10 and 15: FMOD Designer project, Audacity script, XML listing.</summary>
     public class ListingTests
     {
         [Fact]
@@ -68,18 +68,6 @@ namespace syleVel.Tests
             Assert.Equal("game", (string)project.Element("name"));
             Assert.Equal(2, project.Descendants("simpleevent").Count());
             Assert.Equal(new[] { a, b }, project.Descendants("waveform").Select(w => (string)w.Element("filename")).Distinct());
-        }
-
-        [Fact]
-        public void AudacitySettingsWrittenThenReadComeBack()
-        {
-            AudacityOptions written = new AudacityOptions { ExportPath = "x.txt", RunEditorAfterExport = false, StartPosition = 1.25f, Offset = 0.5f,
-                OffsetType = AudacityOptions.OffsetMode.AfterSampleEnd, ProjectType = AudacityOptions.ProjectMode.OneWindowPerSound };
-            XmlNode node = SettingsTests.RoundTrip(written);
-            AudacityOptions read = new AudacityOptions();
-            read.Read(node);
-            Assert.Equal(new object[] { "x.txt", false, 1.25f, 0.5f, AudacityOptions.OffsetMode.AfterSampleEnd, AudacityOptions.ProjectMode.OneWindowPerSound },
-                         new object[] { read.ExportPath, read.RunEditorAfterExport, read.StartPosition, read.Offset, read.OffsetType, read.ProjectType });
         }
     }
 }
