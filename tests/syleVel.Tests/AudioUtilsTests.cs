@@ -36,6 +36,21 @@ namespace syleVel.Tests
             Assert.Equal(1.ToString("N3") + " s, 22050 Hz, 16-bit, stereo", AudioUtils.BuildWaveInfoString(read));
         }
 
+        [Theory]
+        [InlineData("sine.mp3")]
+        [InlineData("sine.ogg")]
+        public void CompressedFilesAreDecoded(string name)
+        {
+            // Half a second of a 440 Hz sine peaking at 0.7, at 22050 Hz, mono.
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
+            bool cancelled;
+            AudioFile read = AudioUtils.GetAudioData(path, null, out cancelled);
+            Assert.Equal(new uint[] { 22050, 1 }, new[] { read.SampleRate, read.Channels });
+            Assert.InRange(read.Frames, 11025u, 13000u);
+            Assert.InRange(read.Data.Max(), 0.6f, 0.8f);
+            Assert.Equal(read.Frames, AudioUtils.GetAudioHeader(path).Frames);
+        }
+
         [Fact]
         public void ProgressCallbackCancelsAWriteAndLeavesNoFile()
         {
