@@ -48,8 +48,15 @@ namespace cylerel.Io
             {
                 WaveFileReader wave = new WaveFileReader(stream);
                 FileInfo = new AudioFileInfo(AudioFormat.Wave);
-                SetPcmInfo(wave.WaveFormat, wave.SampleCount);
-                m_samples = wave.ToSampleProvider();
+                // NAudio converts only plain PCM and IEEE float, so an extensible header is read as its sub-format,
+                // whose GUID begins with that plain format tag (byte 6 of the extra data).
+                WaveFormat format = wave.WaveFormat;
+                bool extensible = format.Encoding == WaveFormatEncoding.Extensible;
+                if (extensible)
+                    format = WaveFormat.CreateCustomFormat((WaveFormatEncoding)BitConverter.ToUInt16(((WaveFormatExtraData)format).ExtraData, 6),
+                        format.SampleRate, format.Channels, format.AverageBytesPerSecond, format.BlockAlign, format.BitsPerSample);
+                SetPcmInfo(format, wave.SampleCount);
+                m_samples = (extensible ? new RawSourceWaveStream(wave, format) : (WaveStream)wave).ToSampleProvider();
                 m_decoder = wave;
             }
             else if (tag == "FORM")

@@ -36,6 +36,21 @@ namespace syleVel.Tests
             Assert.Equal(1.ToString("N3") + " s, 22050 Hz, 16-bit, stereo", AudioUtils.BuildWaveInfoString(read));
         }
 
+        [Fact]
+        public void ExtensibleWaveReadsLikeAPlainOne()
+        {
+            // 24-bit mono with the WAVE_FORMAT_EXTENSIBLE tag, as sox and most recorders write it.
+            string path = Path.Combine(TestFiles.NewFolder(), "x24.wav");
+            using (var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormatExtensible(48000, 24, 1)))
+                for (int i = 0; i < 4800; i++)
+                    writer.Write(new byte[] { 0, 0, 0x40 }, 0, 3);
+            bool cancelled;
+            AudioFile read = AudioUtils.GetAudioData(path, null, out cancelled);
+            Assert.Equal(new uint[] { 4800, 48000, 1, 24 }, new[] { read.Frames, read.SampleRate, read.Channels, read.BitDepth });
+            Assert.Equal(0.5f, read.Data[4799], 4);
+            Assert.Equal(4800u, AudioUtils.GetAudioHeader(path).Frames);
+        }
+
         [Theory]
         [InlineData("sine.mp3")]
         [InlineData("sine.ogg")]
