@@ -187,9 +187,8 @@ namespace syleVel {
 							textWriter.WriteLine("<tr>");
 							textWriter.WriteLine("<td><img src=\"" + imagePath + "\" ></td>");
 
-							// Stays empty unless files are copied, so with AllowDownload set and
-							// copying off, the download link has an empty href.
-							string waveName = "";
+							// The copy when files are copied, else the source file, as the player plays.
+							string waveName = fileNames[fileIndex + column];
 							if (options.CopyFilesLocally) {
 								try {
 									// We need to ensure that we use unique file names, as they would end up
@@ -336,9 +335,9 @@ namespace syleVel {
 		private void AddSoundPlayer(ref TextWriter writer, string fileName) {
 			writer.WriteLine("<audio controls=\"controls\">");
 
-			// The match is case sensitive. Any other extension leaves the source tag unterminated
+			// The match ignores case. Any other extension leaves the source tag unterminated
 			// with no type.
-			string extension = Path.GetExtension(fileName);
+			string extension = Path.GetExtension(fileName).ToLower();
 			string text = "<source src=\"" + fileName + "\" type=\"";
 			if (extension == ".mp3") {
 				text += "audio/mpeg\" />";

@@ -53,21 +53,29 @@ namespace syleVel.Tests
             Assert.InRange(figures[1][1] - figures[0][1], 2500, 3100);
         }
 
-        [Fact]
-        public void HtmlCatalogueHasAnIndexPagesPicturesAndCopies()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void HtmlCatalogueHasAnIndexPagesPicturesAndCopies(bool copy)
         {
             string source = TestFiles.NewFolder(), target = TestFiles.NewFolder();
-            string[] files = Enumerable.Range(1, 3).Select(i => TestFiles.Wav(source, "h" + i + ".wav")).ToArray();
-            HTMLOptions options = new HTMLOptions { ExportPath = target, RunEditorAfterExport = false, SamplesPerPage = 2, CopyFilesLocally = true };
+            string[] files = new[] { "h1.wav", "h2.wav", "H3.WAV" }.Select(n => TestFiles.Wav(source, n)).ToArray();
+            HTMLOptions options = new HTMLOptions { ExportPath = target, RunEditorAfterExport = false, SamplesPerPage = 2, CopyFilesLocally = copy };
             string error;
             Assert.True(AudioExporter.Export(files, options, out error), error);
 
             Assert.Equal(new[] { "index.htm", "page1.htm", "page2.htm" }, Directory.GetFiles(target, "*.htm").Select(Path.GetFileName).OrderBy(n => n));
-            Assert.Equal(new[] { "h1.jpg", "h2.jpg", "h3.jpg" }, Directory.GetFiles(Path.Combine(target, "Images")).Select(Path.GetFileName).OrderBy(n => n));
-            Assert.Equal(new[] { "h1.wav", "h2.wav", "h3.wav" }, Directory.GetFiles(Path.Combine(target, "Audio")).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "h1.jpg", "h2.jpg", "H3.jpg" }, Directory.GetFiles(Path.Combine(target, "Images")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
+            if (copy)
+                Assert.Equal(new[] { "h1.wav", "h2.wav", "H3.WAV" }, Directory.GetFiles(Path.Combine(target, "Audio")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
             string page2 = File.ReadAllText(Path.Combine(target, "page2.htm"));
-            Assert.Contains("h3.jpg", page2);
-            Assert.Contains("h3.wav", page2);
+            Assert.Contains("H3.jpg", page2);
+            // The download link and the player name the same file, the copy or else the source.
+            string link = Regex.Match(page2, "<a href=\"([^\"]*)\"><b>").Groups[1].Value;
+            Assert.Equal(link, Regex.Match(page2, "<source src=\"([^\"]+)\" type=\"audio/wav\" />").Groups[1].Value);
+            Assert.EndsWith("H3.WAV", link);
+            if (!copy)
+                Assert.Equal(files[2], link);
         }
     }
 }
