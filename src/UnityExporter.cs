@@ -12,7 +12,6 @@ namespace syleVel
     class UnityExporter
     {
         private StreamWriter m_writer;
-        private string m_relativePath = "";
 
         // functions
         public bool Export(string[] fileNames, UnityOptions options, out string errorText)
@@ -29,14 +28,6 @@ namespace syleVel
             {
                 errorText = "The export path does not include the 'Assets' folder.";
                 return false;
-            }
-            // Skips the 8 characters of "\assets\"; for "C:\Game\Assets\Sounds\" this gives
-            // "Sounds\", and the next step trims it to "Sounds".
-            m_relativePath = options.ExportPath.Substring(indexOfAssets + 8);
-
-            if (m_relativePath.EndsWith("\\") || m_relativePath.EndsWith("/"))
-            {
-                m_relativePath = m_relativePath.Remove(m_relativePath.Length - 1, 1);
             }
             // The folder names below are appended with no separator, so ExportPath has to end with
             // one for the Resources folder to be created inside it.
@@ -231,16 +222,12 @@ namespace syleVel
             m_writer.WriteLine("");
             m_writer.WriteLine("    void Start () ");
             m_writer.WriteLine("    {");
-            // Clips are loaded by file name without extension, relative to Resources; when the
-            // export path is the assets folder itself, the relative path is empty and has no
-            // leading folder.
+            // Clips are loaded by file name without extension, relative to the Resources folder
+            // that holds them.
             m_writer.WriteLine("        audioClips = new AudioClip[" + fileNames.Length.ToString() + "];");
             for (int i = 0; i < fileNames.Length; i++)
             {
-                if (m_relativePath == "")
-                    m_writer.WriteLine("        audioClips[" + i.ToString() + "] = Resources.Load<AudioClip>(\"" + Path.GetFileNameWithoutExtension(fileNames[i]) + "\");");
-                else
-                    m_writer.WriteLine("        audioClips[" + i.ToString() + "] = Resources.Load<AudioClip>(\"" + m_relativePath + "/" + Path.GetFileNameWithoutExtension(fileNames[i]) + "\");");
+                m_writer.WriteLine("        audioClips[" + i.ToString() + "] = Resources.Load<AudioClip>(\"" + Path.GetFileNameWithoutExtension(fileNames[i]) + "\");");
             }
             m_writer.WriteLine("    }");
             m_writer.WriteLine("");
@@ -346,10 +333,7 @@ namespace syleVel
             m_writer.WriteLine("    audioClips = new AudioClip[" + fileNames.Length.ToString() + "];");
             for (int i = 0; i < fileNames.Length; i++)
             {
-                if (m_relativePath == "")
-                    m_writer.WriteLine("    audioClips[" + i.ToString() + "] = Resources.Load(\"" + Path.GetFileNameWithoutExtension(fileNames[i]) + "\") as AudioClip;");
-                else
-                    m_writer.WriteLine("    audioClips[" + i.ToString() + "] = Resources.Load(\"" + m_relativePath + "/" + Path.GetFileNameWithoutExtension(fileNames[i]) + "\") as AudioClip;");
+                m_writer.WriteLine("    audioClips[" + i.ToString() + "] = Resources.Load(\"" + Path.GetFileNameWithoutExtension(fileNames[i]) + "\") as AudioClip;");
             }
             m_writer.WriteLine("}");
             m_writer.WriteLine("");

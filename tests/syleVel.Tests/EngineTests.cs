@@ -11,8 +11,8 @@ namespace syleVel.Tests
     public class EngineTests
     {
         [Theory]
-        [InlineData(UnityOptions.ScriptType.CSharp, "Resources.Load<AudioClip>(\"Sounds/{0}\")")]
-        [InlineData(UnityOptions.ScriptType.JavaScript, "Resources.Load(\"Sounds/{0}\")")]
+        [InlineData(UnityOptions.ScriptType.CSharp, "Resources.Load<AudioClip>(\"{0}\")")]
+        [InlineData(UnityOptions.ScriptType.JavaScript, "Resources.Load(\"{0}\")")]
         public void UnityCopiesTheFilesWithMetaFilesAndAPlayerScript(UnityOptions.ScriptType type, string load)
         {
             string root = TestFiles.NewFolder(), source = TestFiles.NewFolder();
