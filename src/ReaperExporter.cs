@@ -85,7 +85,7 @@ namespace syleVel
             {
                 if (!ReaperUtils.IsValidProject(projectFile, out errorText))
                     return false;
-                lines = File.ReadAllLines(projectFile, Encoding.ASCII).ToList();
+                lines = File.ReadAllLines(projectFile, new UTF8Encoding(false)).ToList();
             }
             else
             {
@@ -150,7 +150,7 @@ namespace syleVel
 
             try
             {
-                File.WriteAllLines(projectFile, lines.ToArray(), Encoding.ASCII);
+                File.WriteAllLines(projectFile, lines.ToArray(), new UTF8Encoding(false));
             }
             catch (Exception)
             {

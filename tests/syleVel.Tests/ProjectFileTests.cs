@@ -50,12 +50,20 @@ namespace syleVel.Tests
         {
             string folder = TestFiles.NewFolder();
             string project = Path.Combine(folder, "old.RPP");
-            File.WriteAllLines(project, new[] { "<REAPER_PROJECT 0.1 \"6.0\" 0", "  RECORD_PATH \"\"", "  <TRACK", "    NAME \"\"", "  >", ">" });
-            string error;
-            Assert.True(Export(new[] { TestFiles.Wav(folder, "c.wav") }, new ReaperOptions { ExportPath = project }, out error), error);
+            File.WriteAllLines(project, new[] { "<REAPER_PROJECT 0.1 \"6.0\" 0", "  RECORD_PATH \"\"", "  <TRACK", "    NAME \"\"", "  >",
+                "  <TRACK", "    NAME \"Dialogue \u2013 caf\u00e9\"", "  >", ">" });
+            string error, file = TestFiles.Wav(folder, "pi\u00e8ce.wav");
+            Assert.True(Export(new[] { file }, new ReaperOptions { ExportPath = project }, out error), error);
 
-            AssertBalanced(File.ReadAllLines(project));
-            Assert.Equal(new[] { "Track 1", "c" }, ReaperUtils.GetTrackNames(project, out error));
+            string[] lines = File.ReadAllLines(project);
+            AssertBalanced(lines);
+            var names = ReaperUtils.GetTrackNames(project, out error);
+            Assert.Equal(new object[] { 3, "Track 1" }, new object[] { names.Count, names[0] });
+            // Written as UTF-8 without a byte-order mark, so what was there and the new path keep every character.
+            Assert.Equal(0x3C, File.ReadAllBytes(project)[0]);
+            Assert.Contains("    NAME \"Dialogue \u2013 caf\u00e9\"", lines);
+            Assert.Contains("    NAME \"pi\u00e8ce\"", lines);
+            Assert.Contains(lines, line => line.Trim() == "FILE \"" + file + "\"");
         }
 
         [Fact]
