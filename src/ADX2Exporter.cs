@@ -177,7 +177,7 @@ namespace syleVel
             while ((line = reader.ReadLine()) != null)
             {
                 if (line.Contains("AcOoMaterialInfoFile"))
-                    m_globalWaveformsPath += GetOrcaName(line) + Path.AltDirectorySeparatorChar;
+                    m_globalWaveformsPath += GetOrcaName(line) + "/";
                 else if (line.Contains("AcOoWaveformFolder"))
                 {
                     m_globalWaveformsPath += GetOrcaName(line);
@@ -475,12 +475,13 @@ namespace syleVel
                         XmlElement materialNode = xmlDoc.CreateElement("Orca");
                         materialNode.SetAttribute("OrcaName", Path.GetFileName(fileName));
 
-                        // Local work-unit materials use a bare file name; global ones are prefixed
-                        // with the subfolder path and a forward slash.
+                        // Local work-unit materials are relative to the Materials folder and include
+                        // the subfolder when one is set; global ones are prefixed with the subfolder
+                        // path and a forward slash.
                         if (m_bWorkUnitUseLocalMaterials == true)
-                            materialNode.SetAttribute("SrcFilePath", Path.GetFileName(fileName));
+                            materialNode.SetAttribute("SrcFilePath", (m_options.MaterialsSubFolder == "" ? "" : m_options.MaterialsSubFolder + Path.DirectorySeparatorChar) + Path.GetFileName(fileName));
                         else
-                            materialNode.SetAttribute("SrcFilePath", m_materialRootPath + Path.AltDirectorySeparatorChar + Path.GetFileName(fileName));
+                            materialNode.SetAttribute("SrcFilePath", m_materialRootPath + "/" + Path.GetFileName(fileName));
 
                         materialNode.SetAttribute("SourceFileSize", new System.IO.FileInfo(fileName).Length.ToString());
                         
@@ -2501,7 +2502,7 @@ namespace syleVel
                 {
                     m_writer.WriteStartElement("Orca");
                     m_writer.WriteAttributeString("OrcaName", Path.GetFileName(fileName));
-                    m_writer.WriteAttributeString("SrcFilePath", m_materialRootPath + Path.AltDirectorySeparatorChar + Path.GetFileName(fileName));
+                    m_writer.WriteAttributeString("SrcFilePath", m_materialRootPath + "/" + Path.GetFileName(fileName));
                     m_writer.WriteAttributeString("SourceFileSize", new System.IO.FileInfo(fileName).Length.ToString());
                     m_writer.WriteAttributeString("Channels", audioFile.Channels.ToString());
                     m_writer.WriteAttributeString("SamplingRate", audioFile.SampleRate.ToString());

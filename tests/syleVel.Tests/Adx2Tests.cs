@@ -65,6 +65,14 @@ namespace syleVel.Tests
                          cues.Select(c => (string)c.Descendants("Orca").Single(o => (string)o.Attribute("OrcaType") == Core + "AcOoCueSynthWaveform").Attribute("LinkWaveform")));
             Assert.True(File.Exists(Path.Combine(folder, "Materials/a.wav")));
             Assert.Equal(new[] { "a.wav", "b.wav" }, OfType(Path.Combine(folder, "New.materialinfo"), "AcOoWaveform").Select(w => (string)w.Attribute("OrcaName")));
+
+            // The work unit now exists with its own materials; a second export puts its file in a sub-folder.
+            options.MaterialsSubFolder = "sfx";
+            Assert.True(AudioExporter.Export(new[] { TestFiles.Wav(source, "c.wav") }, options, out error), error);
+            Assert.True(File.Exists(Path.Combine(folder, "Materials/sfx/c.wav")));
+            Assert.Equal("sfx/c.wav", (string)OfType(Path.Combine(folder, "New.materialinfo"), "AcOoWaveform").Single(w => (string)w.Attribute("OrcaName") == "c.wav").Attribute("SrcFilePath"));
+            Assert.Equal("/CriAtomCraftV2Root/WorkUnits/New_MaterialInfo/MaterialRootFolder/sfx/c.wav",
+                         (string)OfType(unit, "AcOoCueSynthWaveform").Last().Attribute("LinkWaveform"));
         }
 
         [Fact]
@@ -81,11 +89,11 @@ namespace syleVel.Tests
             string unit = Path.Combine(Path.GetDirectoryName(project), "WorkUnits/Old/Old.atmcunit");
             XElement cue = OfType(unit, "AcOoCueSynthCue").Single(c => (string)c.Attribute("OrcaName") != "first");
             Assert.Equal("5", (string)cue.Attribute("CueID"));
-            // The code joins the material info and folder names with Path.AltDirectorySeparatorChar.
-            string root = "/CriAtomCraftV2Root/P_MaterialInfo" + Path.AltDirectorySeparatorChar + "MaterialRootFolder/";
+            string root = "/CriAtomCraftV2Root/P_MaterialInfo/MaterialRootFolder/";
             Assert.Equal(new[] { root + "a.wav", root + "b.wav" },
                          cue.Descendants("Orca").Where(o => o.Attribute("LinkWaveform") != null).Select(o => (string)o.Attribute("LinkWaveform")));
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(project), "Materials/b.wav")));
+            Assert.Equal(new[] { "/a.wav", "/b.wav" }, OfType(Path.ChangeExtension(project, ".materialinfo"), "AcOoWaveform").Select(w => (string)w.Attribute("SrcFilePath")));
             Assert.Equal(new[] { "Old" }, ADX2Utils.GetWorkUnitNames(project));
         }
 
@@ -99,7 +107,7 @@ namespace syleVel.Tests
 
             string root = Path.GetDirectoryName(project);
             Assert.Single(OfType(Path.Combine(root, "WorkUnits/Old/Old.atmcunit"), "AcOoCueSynthCue"));
-            Assert.Equal(Path.AltDirectorySeparatorChar + "a.wav", (string)OfType(Path.Combine(root, "P.materialinfo"), "AcOoWaveform").Single().Attribute("SrcFilePath"));
+            Assert.Equal("/a.wav", (string)OfType(Path.Combine(root, "P.materialinfo"), "AcOoWaveform").Single().Attribute("SrcFilePath"));
             Assert.True(File.Exists(Path.Combine(root, "Materials/a.wav")));
         }
 
@@ -118,6 +126,8 @@ namespace syleVel.Tests
             Assert.Equal(new[] { 1, 30 }, new[] { ADX2Utils.GetProjectVersion(project).Major, ADX2Utils.GetProjectVersion(project).Minor });
             XElement sheet = OfType(project, "AcOoCueSheet").Single();
             Assert.Equal(new[] { "a", "b" }, sheet.Elements("Orca").Where(c => c.Attribute("CueID") != null).Select(c => (string)c.Attribute("OrcaName")));
+            string materials = Path.Combine(Path.GetDirectoryName(project), "Materials");
+            Assert.Equal(new[] { materials + "/a.wav", materials + "/b.wav" }, OfType(project, "AcOoWaveform").Select(w => (string)w.Attribute("SrcFilePath")));
         }
 
         [Fact]
