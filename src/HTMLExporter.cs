@@ -187,7 +187,7 @@ namespace syleVel {
 							textWriter.WriteLine("<tr>");
 							textWriter.WriteLine("<td><img src=\"" + imagePath + "\" ></td>");
 
-							// The copy when files are copied, else the source file, as the player plays.
+							// The copy when files are copied, else the source file; the link and the player use it.
 							string waveName = fileNames[fileIndex + column];
 							if (options.CopyFilesLocally) {
 								try {
@@ -215,11 +215,7 @@ namespace syleVel {
 							textWriter.WriteLine(AudioUtils.BuildFileInfoString(fileNames[fileIndex + column]) + "<br>");
 
 							// Add the sound player.
-							if (options.CopyFilesLocally) {
-								AddSoundPlayer(ref textWriter, waveName);
-							} else {
-								AddSoundPlayer(ref textWriter, fileNames[fileIndex + column]);
-							}
+							AddSoundPlayer(ref textWriter, waveName);
 
 							textWriter.WriteLine("</td>");
 							textWriter.WriteLine("</tr>");
