@@ -132,8 +132,18 @@ namespace syleVel
 
                 if (m_options.ExportAudioInfo)
                 {
-                    // Written empty; no audio details are gathered here.
+                    // The header's figures; a file the header reader cannot read leaves it empty.
                     m_writer.WriteStartElement("audioInfo");
+
+                    AudioFile header = AudioUtils.GetAudioHeader(fileName);
+                    if (header != null)
+                    {
+                        XmlUtils.WriteElement(ref m_writer, "sampleRate", header.SampleRate.ToString());
+                        XmlUtils.WriteElement(ref m_writer, "bitDepth", header.BitDepth.ToString());
+                        XmlUtils.WriteElement(ref m_writer, "channels", header.Channels.ToString());
+                        XmlUtils.WriteElement(ref m_writer, "samples", header.Samples.ToString());
+                    }
+
                     m_writer.WriteEndElement();
                 }
             }

@@ -21,6 +21,8 @@ namespace syleVel.Tests
             XElement[] files = XDocument.Load(options.ExportPath).Root.Elements("file").ToArray();
             Assert.Equal(new[] { a, b }, files.Select(f => (string)f.Attribute("path")));
             Assert.Equal(new FileInfo(b).Length.ToString(), (string)files[1].Element("fileInfo").Element("fileSize").Attribute("value"));
+            Assert.Equal(new[] { "44100", "16", "2", "200" },
+                         new[] { "sampleRate", "bitDepth", "channels", "samples" }.Select(n => (string)files[1].Element("audioInfo").Element(n).Attribute("value")));
         }
 
         [Theory]
