@@ -211,7 +211,7 @@ namespace syleVel
             StreamReader sr = null;
             try
             {
-                sr = new StreamReader(projectFile, Encoding.ASCII);
+                sr = new StreamReader(projectFile, Encoding.UTF8);
             }
             catch
             {
@@ -252,7 +252,7 @@ namespace syleVel
             // Since track names is the only thing we're interested in, we don't do a full parsing and just check
             //  for <TRACK labels, and read the following lines to find the name. The name is the line right after <TRACK.
             List<string> trackNames = new List<string>();
-            StreamReader sr = new StreamReader(projectFile, Encoding.ASCII);
+            StreamReader sr = new StreamReader(projectFile, Encoding.UTF8);
             string line = "";
             uint trackNumber = 0;
             while ((line = sr.ReadLine()) != null)
@@ -336,7 +336,7 @@ namespace syleVel
                 return false;
             }
 
-            StreamReader sr = new StreamReader(projectFile, Encoding.ASCII);
+            StreamReader sr = new StreamReader(projectFile, Encoding.UTF8);
             string line = "";
             while ((line = sr.ReadLine()) != null)
             {

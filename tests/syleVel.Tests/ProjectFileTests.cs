@@ -57,8 +57,7 @@ namespace syleVel.Tests
 
             string[] lines = File.ReadAllLines(project);
             AssertBalanced(lines);
-            var names = ReaperUtils.GetTrackNames(project, out error);
-            Assert.Equal(new object[] { 3, "Track 1" }, new object[] { names.Count, names[0] });
+            Assert.Equal(new[] { "Track 1", "Dialogue \u2013 caf\u00e9", "pi\u00e8ce" }, ReaperUtils.GetTrackNames(project, out error));
             // Written as UTF-8 without a byte-order mark, so what was there and the new path keep every character.
             Assert.Equal(0x3C, File.ReadAllBytes(project)[0]);
             Assert.Contains("    NAME \"Dialogue \u2013 caf\u00e9\"", lines);
