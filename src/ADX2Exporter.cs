@@ -166,7 +166,7 @@ namespace syleVel
                 return false;
             }
 
-            StreamReader reader = new StreamReader(globalMatInfoFile, Encoding.ASCII);
+            StreamReader reader = new StreamReader(globalMatInfoFile, Encoding.UTF8);
             string line = "";
 
             // The path is built from the first material-info OrcaName and the first
@@ -2047,7 +2047,7 @@ namespace syleVel
 
             // Reads from the backup copy because the writer below truncates and rewrites the
             // project file at its original path.
-            StreamReader reader = new StreamReader(backupFile, Encoding.ASCII);
+            StreamReader reader = new StreamReader(backupFile, Encoding.UTF8);
 
             try
             {

@@ -22,7 +22,7 @@ namespace syleVel.Tests
                 "<OrcaTrees><OrcaTree OrcaName=\"(no name)\"><Orca OrcaName=\"P\" VersionInfo=\"Ver.2.30.00\" OrcaType=\"" + Core + "AcOoProjectV2\"/></OrcaTree></OrcaTrees>");
             File.WriteAllText(Path.Combine(folder, "P.materialinfo"), "<OrcaTrees>\n<OrcaTree OrcaName=\"(no name)\">\n" +
                 "<Orca OrcaName=\"P_MaterialInfo\" OrcaType=\"" + Core + "AcOoMaterialInfoFile\">\n" +
-                "<Orca OrcaName=\"MaterialRootFolder\" OrcaType=\"" + Core + "AcOoWaveformFolder\"/>\n</Orca>\n</OrcaTree>\n</OrcaTrees>\n");
+                "<Orca OrcaName=\"Mat\u00e9riaux\" OrcaType=\"" + Core + "AcOoWaveformFolder\"/>\n</Orca>\n</OrcaTree>\n</OrcaTrees>\n");
             File.WriteAllText(Path.Combine(folder, "P.atmcglobal"), "<OrcaTrees><OrcaTree OrcaName=\"(no name)\"><Orca OrcaName=\"GlobalSettings\">" +
                 "<Orca OrcaName=\"Languages\" OrcaType=\"" + Core + "AcOoLanguageSettingFolder\"><Orca OrcaName=\"English\" Suffix=\"_en\" OrcaType=\"" + Core + "AcOoLanguageSetting\"/></Orca>" +
                 "<Orca OrcaName=\"Categories\"><Orca OrcaName=\"Group\" OrcaType=\"" + Core + "AcOoCategoryGroup\"><Orca OrcaName=\"Sfx\" OrcaType=\"" + Core + "AcOoCategory\"/></Orca></Orca>" +
@@ -89,7 +89,7 @@ namespace syleVel.Tests
             string unit = Path.Combine(Path.GetDirectoryName(project), "WorkUnits/Old/Old.atmcunit");
             XElement cue = OfType(unit, "AcOoCueSynthCue").Single(c => (string)c.Attribute("OrcaName") != "first");
             Assert.Equal("5", (string)cue.Attribute("CueID"));
-            string root = "/CriAtomCraftV2Root/P_MaterialInfo/MaterialRootFolder/";
+            string root = "/CriAtomCraftV2Root/P_MaterialInfo/Mat\u00e9riaux/";
             Assert.Equal(new[] { root + "a.wav", root + "b.wav" },
                          cue.Descendants("Orca").Where(o => o.Attribute("LinkWaveform") != null).Select(o => (string)o.Attribute("LinkWaveform")));
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(project), "Materials/b.wav")));
@@ -118,6 +118,7 @@ namespace syleVel.Tests
             ADX2Options options = Options(project, "", ADX2Options.CueOrganization.OneCuePerSound);
             options.Version = new Version(1, 30);
             options.Mode = ADX2Options.ProjectMode.New;
+            options.CueSheetName = "D\u00e9but caf\u00e9";
             string source = TestFiles.NewFolder();
             string error;
             Assert.True(AudioExporter.Export(new[] { TestFiles.Wav(source, "a.wav"), TestFiles.Wav(source, "b.wav") }, options, out error), error);
@@ -128,6 +129,15 @@ namespace syleVel.Tests
             Assert.Equal(new[] { "a", "b" }, sheet.Elements("Orca").Where(c => c.Attribute("CueID") != null).Select(c => (string)c.Attribute("OrcaName")));
             string materials = Path.Combine(Path.GetDirectoryName(project), "Materials");
             Assert.Equal(new[] { materials + "/a.wav", materials + "/b.wav" }, OfType(project, "AcOoWaveform").Select(w => (string)w.Attribute("SrcFilePath")));
+
+            // Inserting into it, saved without a byte-order mark, keeps the non-ASCII names already there.
+            File.WriteAllText(project, File.ReadAllText(project));
+            options.Mode = ADX2Options.ProjectMode.Insert;
+            options.CueSheetName = "Neu";
+            Assert.True(AudioExporter.Export(new[] { TestFiles.Wav(source, "c.wav") }, options, out error), error);
+            XElement[] sheets = OfType(project, "AcOoCueSheet");
+            Assert.Equal(new[] { "Neu", "D\u00e9but caf\u00e9" }, sheets.Select(c => (string)c.Attribute("OrcaName")));
+            Assert.Equal(new[] { "c" }, sheets[0].Elements("Orca").Where(c => c.Attribute("CueID") != null).Select(c => (string)c.Attribute("OrcaName")));
         }
 
         [Fact]
