@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 namespace syleVel
@@ -196,8 +197,7 @@ namespace syleVel
 		
 		/// <summary>
 		/// Writes every field as an attribute, so m_version must be set before saving or ToString
-		/// on null throws. Values use the current culture, so a float like 0.5 may be written as
-		/// "0,5" and must be read back under the same culture.
+		/// on null throws. Floats use the invariant culture, so they read back under any culture.
 		/// </summary>
 		override public void Write(ref XmlTextWriter writer)
 		{
@@ -221,15 +221,17 @@ namespace syleVel
 			writer.WriteAttributeString("CueOrganization", this.m_cueOrganization.ToString());
 			writer.WriteAttributeString("CueType", this.m_cueType.ToString());
 			
+			writer.WriteAttributeString("CueBusMap", this.m_cueBusMap);
+			writer.WriteAttributeString("CueCategory", this.m_cueCategory);
 			writer.WriteAttributeString("CueVoiceBehaviour", this.m_cueVoiceBehaviour.ToString());
-			writer.WriteAttributeString("CueVolume", this.m_cueVolume.ToString());
+			writer.WriteAttributeString("CueVolume", this.m_cueVolume.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("CuePitch", this.m_cuePitch.ToString());
-			writer.WriteAttributeString("CueVolumeRandomRange", this.m_cueVolumeRandomRange.ToString());
+			writer.WriteAttributeString("CueVolumeRandomRange", this.m_cueVolumeRandomRange.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("CuePitchRandomRange", this.m_cuePitchRandomRange.ToString());
 			
-			writer.WriteAttributeString("TrackVolume", this.m_trackVolume.ToString());
+			writer.WriteAttributeString("TrackVolume", this.m_trackVolume.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("TrackPitch", this.m_trackPitch.ToString());
-			writer.WriteAttributeString("TrackVolumeRandomRange", this.m_trackVolumeRandomRange.ToString());
+			writer.WriteAttributeString("TrackVolumeRandomRange", this.m_trackVolumeRandomRange.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("TrackPitchRandomRange", this.m_trackPitchRandomRange.ToString());
 			
 			writer.WriteAttributeString("DialogueDataInComments", this.m_bDialogueDataInComments.ToString());
@@ -276,6 +278,10 @@ namespace syleVel
 					this.m_comments.CueComment = node.Attributes["CueComment"].Value;
 					this.m_comments.TrackComment = node.Attributes["TrackComment"].Value;
 					this.m_comments.MaterialComment = node.Attributes["MaterialComment"].Value;
+
+					this.m_cueBusMap = node.Attributes["CueBusMap"].Value;
+					this.m_cueCategory = node.Attributes["CueCategory"].Value;
+
 				}
 				catch (System.Exception)
 				{
@@ -292,15 +298,15 @@ namespace syleVel
 				this.m_cueType = (ADX2Options.CueType) System.Enum.Parse(typeof(ADX2Options.CueType), node.Attributes["CueType"].Value);
 			
 				this.m_cueVoiceBehaviour = (ADX2Options.VoiceBehaviour) System.Enum.Parse(typeof(ADX2Options.VoiceBehaviour), node.Attributes["CueVoiceBehaviour"].Value);
-				this.m_cueVolume = System.Convert.ToSingle(node.Attributes["CueVolume"].Value);
-				this.m_cueVolumeRandomRange = System.Convert.ToSingle(node.Attributes["CueVolumeRandomRange"].Value);
+				this.m_cueVolume = System.Convert.ToSingle(node.Attributes["CueVolume"].Value, CultureInfo.InvariantCulture);
+				this.m_cueVolumeRandomRange = System.Convert.ToSingle(node.Attributes["CueVolumeRandomRange"].Value, CultureInfo.InvariantCulture);
 				// ToInt16 throws on values outside -32768..32767, as well as on text that is not a
 				// whole number.
 				this.m_cuePitch = System.Convert.ToInt16(node.Attributes["CuePitch"].Value);
 				this.m_cuePitchRandomRange = System.Convert.ToInt16(node.Attributes["CuePitchRandomRange"].Value);
 				
-				this.m_trackVolume = System.Convert.ToSingle(node.Attributes["TrackVolume"].Value);
-				this.m_trackVolumeRandomRange = System.Convert.ToSingle(node.Attributes["TrackVolumeRandomRange"].Value);
+				this.m_trackVolume = System.Convert.ToSingle(node.Attributes["TrackVolume"].Value, CultureInfo.InvariantCulture);
+				this.m_trackVolumeRandomRange = System.Convert.ToSingle(node.Attributes["TrackVolumeRandomRange"].Value, CultureInfo.InvariantCulture);
 				this.m_trackPitch = System.Convert.ToInt16(node.Attributes["TrackPitch"].Value);
 				this.m_trackPitchRandomRange = System.Convert.ToInt16(node.Attributes["TrackPitchRandomRange"].Value);
 			}

@@ -127,15 +127,18 @@ namespace syleVel
                 try
                 {
                     //Excecute the editor//
-                    Process application = new Process();
-                    application.StartInfo.FileName = options.EditorPath;
-                    // The export path is quoted so paths with spaces arrive as one argument.
-                    application.StartInfo.Arguments = "\"" + options.ExportPath + "\"";
-                    // GetDirectoryName throws for an empty or null editor path, and that is caught
-                    // below as a launch failure.
-                    application.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(options.EditorPath);
-                    application.Start();
+                    using (Process application = new Process())
+                    {
+                        application.StartInfo.FileName = options.EditorPath;
+                        // The export path is quoted so paths with spaces arrive as one argument.
+                        application.StartInfo.Arguments = "\"" + options.ExportPath + "\"";
+                        // GetDirectoryName throws for an empty or null editor path, and that is
+                        // caught below as a launch failure.
+                        application.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(options.EditorPath);
+                        application.Start();
+                    }
                 }
+
                 catch
                 {
                     errorText = "Could not run the editor after export.";
@@ -263,14 +266,20 @@ namespace syleVel
                 try
                 {
                     //Excecute the editor//
-                    Process application = new Process();
-                    application.StartInfo.FileName = options.EditorPath;
-                    application.StartInfo.Arguments = "\"" + options.ExportPath + "\"";
-                    application.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(options.EditorPath);
-                    application.Start();
+                    using (Process application = new Process())
+                    {
+                        application.StartInfo.FileName = options.EditorPath;
+                        application.StartInfo.Arguments = "\"" + options.ExportPath + "\"";
+                        application.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(options.EditorPath);
+                        application.Start();
+                    }
                 }
                 catch (Exception)
-                { }
+                {
+                    errorText = "Could not run the editor after export.";
+                    return false;
+                }
+
             }
 
             OnExportFinished(new EventArgs());

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace syleVel
@@ -121,9 +122,10 @@ namespace syleVel
             writer.WriteAttributeString("ResourcesFolder", m_resourcesFolder);
             writer.WriteAttributeString("SceneFile",       m_sceneFile);
             writer.WriteAttributeString("NodeName",        m_nodeName);
-            // Volume and the bools use the current culture here and in Read, so settings saved
-            // under one locale may not load under another.
-            writer.WriteAttributeString("Volume",          m_volume.ToString());
+            // Volume is written and read with the invariant culture, so settings load under any
+            // locale.
+
+            writer.WriteAttributeString("Volume",          m_volume.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("Muted",           m_bMuted.ToString());
             writer.WriteAttributeString("Looped",          m_bLooped.ToString());
             writer.WriteAttributeString("PlayOnLoad",      m_bPlayOnLoad.ToString());
@@ -155,7 +157,7 @@ namespace syleVel
                     m_resourcesFolder = node.Attributes["ResourcesFolder"].Value;
                     m_sceneFile       = node.Attributes["SceneFile"].Value;
                     m_nodeName        = node.Attributes["NodeName"].Value;
-                    m_volume          = Convert.ToSingle(node.Attributes["Volume"].Value);
+                    m_volume          = Convert.ToSingle(node.Attributes["Volume"].Value, CultureInfo.InvariantCulture);
                     m_bMuted          = Convert.ToBoolean(node.Attributes["Muted"].Value);
                     m_bLooped         = Convert.ToBoolean(node.Attributes["Looped"].Value);
                     m_bPlayOnLoad     = Convert.ToBoolean(node.Attributes["PlayOnLoad"].Value);

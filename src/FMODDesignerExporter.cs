@@ -265,9 +265,9 @@ namespace syleVel
         }
 
         /// <summary>
-        /// On cancellation, closes the two elements that are open at every call site and then
-        /// closes the writer. Any failure while doing so is swallowed, so cancelling never throws.
-        /// The file left on disk can be partial.
+        /// On cancellation, closes every element still open and then closes the writer. Any
+        /// failure while doing so is swallowed, so cancelling never throws. The file left on disk
+        /// can be partial.
         /// </summary>
         private bool IsCancelled()
         {
@@ -275,8 +275,8 @@ namespace syleVel
             {
                 try
                 {
-                    WriteEndElement();
-                    WriteEndElement();
+                    while (m_elements.Count > 0)
+                        WriteEndElement();
                     m_writer.Close();
                 }
                 catch
@@ -609,15 +609,14 @@ namespace syleVel
         }
 
         /// <summary>
-        /// Writes the value with ToString and no escaping. A null value gives an empty element.
-        /// Text containing '&lt;' or '&amp;' comes out as invalid XML.
+        /// Writes the value with ToString, escaped for XML. A null value gives an empty element.
         /// </summary>
         private void WriteElement(string name, object value)
         {
             m_writer.Write("<" + name + ">");
             if (value != null)
             {
-                m_writer.Write(value.ToString());
+                m_writer.Write(System.Security.SecurityElement.Escape(value.ToString()));
             }
             m_writer.WriteLine("</" + name + ">");
         }
@@ -634,9 +633,10 @@ namespace syleVel
             // Try to create xml file
             try
             {
-                // Overwrites any file already at the path. The text is written as ASCII, so
-                // characters outside ASCII in names or paths are replaced.
-                m_writer = new StreamWriter(path, false, System.Text.Encoding.ASCII);
+                // Overwrites any file already at the path. The text is written as UTF-8 without a
+                // byte-order mark.
+                m_writer = new StreamWriter(path, false, new System.Text.UTF8Encoding(false));
+
             }
             catch
             {

@@ -99,6 +99,7 @@ namespace syleVel {
 			writer.WriteAttributeString("AudioFolderName", m_audioFolderName);
 			writer.WriteAttributeString("EventFolderName", m_eventFolderName);
 			writer.WriteAttributeString("EventClipColor", m_eventClipColor.ToString());
+			writer.WriteAttributeString("TextNote", m_textNote);
 			m_settingsSingleSound.Write(ref writer);
 			writer.WriteEndElement();
 		}
@@ -117,6 +118,10 @@ namespace syleVel {
 				m_audioFolderName = node.Attributes["AudioFolderName"].Value;
 				m_eventFolderName = node.Attributes["EventFolderName"].Value;
 				m_eventClipColor = (ClipColor)Enum.Parse(typeof(ClipColor), node.Attributes["EventClipColor"].Value);
+				// Settings saved before the note was stored keep the current note.
+				if (node.Attributes["TextNote"] != null)
+					m_textNote = node.Attributes["TextNote"].Value;
+
 				// The single-sound values are read as flat attributes of the same Exporter node.
 				m_settingsSingleSound.Read(node);
 			}

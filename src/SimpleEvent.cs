@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace syleVel
@@ -215,14 +216,14 @@ namespace syleVel
         /// </summary>
         public void Write(ref XmlTextWriter writer)
         {
-            // Floats use the current culture, so a value saved as "0,5" on one machine may fail to
-            // parse or change on a machine with a different decimal separator.
-            writer.WriteAttributeString("SimpleEvent_Volume", m_volume.ToString());
-            writer.WriteAttributeString("SimpleEvent_VolumeRnd", m_volumeRnd.ToString());
-            writer.WriteAttributeString("SimpleEvent_ReverbWetLevel", m_reverbWetLevel.ToString());
-            writer.WriteAttributeString("SimpleEvent_ReverbDryLevel", m_reverbDryLevel.ToString());
-            writer.WriteAttributeString("SimpleEvent_Pitch", m_pitch.ToString());
-            writer.WriteAttributeString("SimpleEvent_PitchRnd", m_pitchRnd.ToString());
+            // Floats use the invariant culture, so a value saved on one machine reads the same on
+            // a machine with a different decimal separator.
+            writer.WriteAttributeString("SimpleEvent_Volume", m_volume.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_VolumeRnd", m_volumeRnd.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_ReverbWetLevel", m_reverbWetLevel.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_ReverbDryLevel", m_reverbDryLevel.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_Pitch", m_pitch.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_PitchRnd", m_pitchRnd.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("SimpleEvent_FadeInTime", m_fadeInTime.ToString());
             writer.WriteAttributeString("SimpleEvent_FadeOutTime", m_fadeOutTime.ToString());
             writer.WriteAttributeString("SimpleEvent_Priority", m_priority.ToString());
@@ -235,14 +236,14 @@ namespace syleVel
             writer.WriteAttributeString("SimpleEvent_Mode", ((int)m_mode).ToString());
             writer.WriteAttributeString("SimpleEvent_SpawnIntensity", m_spawnIntensity.ToString());
             writer.WriteAttributeString("SimpleEvent_SpawnIntensityRnd", m_spawnIntensityRnd.ToString());
-            writer.WriteAttributeString("SimpleEvent_2DSpeakerL", m_2DSpeakerL.ToString());
-            writer.WriteAttributeString("SimpleEvent_2DSpeakerR", m_2DSpeakerR.ToString());
-            writer.WriteAttributeString("SimpleEvent_2DSpeakerC", m_2DSpeakerC.ToString());
-            writer.WriteAttributeString("SimpleEvent_2DSpeakerLR", m_2DSpeakerLR.ToString());
-            writer.WriteAttributeString("SimpleEvent_2DSpeakerRR", m_2DSpeakerRR.ToString());
-            writer.WriteAttributeString("SimpleEvent_2DSpeakerLS", m_2DSpeakerLS.ToString());
-            writer.WriteAttributeString("SimpleEvent_2DSpeakerRS", m_2DSpeakerRS.ToString());
-            writer.WriteAttributeString("SimpleEvent_SpeakerLFE", m_speakerLFE.ToString());
+            writer.WriteAttributeString("SimpleEvent_2DSpeakerL", m_2DSpeakerL.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_2DSpeakerR", m_2DSpeakerR.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_2DSpeakerC", m_2DSpeakerC.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_2DSpeakerLR", m_2DSpeakerLR.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_2DSpeakerRR", m_2DSpeakerRR.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_2DSpeakerLS", m_2DSpeakerLS.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_2DSpeakerRS", m_2DSpeakerRS.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SimpleEvent_SpeakerLFE", m_speakerLFE.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -251,32 +252,31 @@ namespace syleVel
         /// </summary>
         public void Read(XmlNode node)
         {
-            m_volume = Convert.ToSingle(node.Attributes["SimpleEvent_Volume"].Value);
-            m_volumeRnd = Convert.ToSingle(node.Attributes["SimpleEvent_VolumeRnd"].Value);
-            m_reverbWetLevel = Convert.ToSingle(node.Attributes["SimpleEvent_ReverbWetLevel"].Value);
-            m_reverbDryLevel = Convert.ToSingle(node.Attributes["SimpleEvent_ReverbDryLevel"].Value);
-            m_pitch = Convert.ToSingle(node.Attributes["SimpleEvent_Pitch"].Value);
-            m_pitchRnd = Convert.ToSingle(node.Attributes["SimpleEvent_PitchRnd"].Value);
+            m_volume = Convert.ToSingle(node.Attributes["SimpleEvent_Volume"].Value, CultureInfo.InvariantCulture);
+            m_volumeRnd = Convert.ToSingle(node.Attributes["SimpleEvent_VolumeRnd"].Value, CultureInfo.InvariantCulture);
+            m_reverbWetLevel = Convert.ToSingle(node.Attributes["SimpleEvent_ReverbWetLevel"].Value, CultureInfo.InvariantCulture);
+            m_reverbDryLevel = Convert.ToSingle(node.Attributes["SimpleEvent_ReverbDryLevel"].Value, CultureInfo.InvariantCulture);
+            m_pitch = Convert.ToSingle(node.Attributes["SimpleEvent_Pitch"].Value, CultureInfo.InvariantCulture);
+            m_pitchRnd = Convert.ToSingle(node.Attributes["SimpleEvent_PitchRnd"].Value, CultureInfo.InvariantCulture);
             m_fadeInTime = Convert.ToUInt16(node.Attributes["SimpleEvent_FadeInTime"].Value);
             m_fadeOutTime = Convert.ToUInt16(node.Attributes["SimpleEvent_FadeOutTime"].Value);
             m_priority = Convert.ToUInt16(node.Attributes["SimpleEvent_Priority"].Value);
-            // MaxPlaybacks is a uint but is parsed as UInt16, so a saved value above 65535 throws
-            // an OverflowException on load.
-            m_maxPlaybacks = Convert.ToUInt16(node.Attributes["SimpleEvent_MaxPlaybacks"].Value);
+            m_maxPlaybacks = Convert.ToUInt32(node.Attributes["SimpleEvent_MaxPlaybacks"].Value);
+
             m_stealPriority = Convert.ToUInt16(node.Attributes["SimpleEvent_StealPriority"].Value);
             m_maxPlaybackBehavior = (MaxPlaybackBehaviour)Convert.ToUInt16(node.Attributes["SimpleEvent_MaxPlaybackBehaviour"].Value);
             m_notes = node.Attributes["SimpleEvent_Notes"].Value;
             m_mode = (SpatialMode)Convert.ToUInt16(node.Attributes["SimpleEvent_Mode"].Value);
             m_spawnIntensity = Convert.ToUInt32(node.Attributes["SimpleEvent_SpawnIntensity"].Value);
             m_spawnIntensityRnd = Convert.ToUInt32(node.Attributes["SimpleEvent_SpawnIntensityRnd"].Value);
-            m_2DSpeakerL = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerL"].Value);
-            m_2DSpeakerR = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerR"].Value); 
-            m_2DSpeakerC = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerC"].Value);
-            m_2DSpeakerLR = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerLR"].Value);
-            m_2DSpeakerRR = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerRR"].Value);
-            m_2DSpeakerLS = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerLS"].Value);
-            m_2DSpeakerRS = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerRS"].Value);
-            m_speakerLFE = Convert.ToSingle(node.Attributes["SimpleEvent_SpeakerLFE"].Value);
+            m_2DSpeakerL = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerL"].Value, CultureInfo.InvariantCulture);
+            m_2DSpeakerR = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerR"].Value, CultureInfo.InvariantCulture); 
+            m_2DSpeakerC = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerC"].Value, CultureInfo.InvariantCulture);
+            m_2DSpeakerLR = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerLR"].Value, CultureInfo.InvariantCulture);
+            m_2DSpeakerRR = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerRR"].Value, CultureInfo.InvariantCulture);
+            m_2DSpeakerLS = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerLS"].Value, CultureInfo.InvariantCulture);
+            m_2DSpeakerRS = Convert.ToSingle(node.Attributes["SimpleEvent_2DSpeakerRS"].Value, CultureInfo.InvariantCulture);
+            m_speakerLFE = Convert.ToSingle(node.Attributes["SimpleEvent_SpeakerLFE"].Value, CultureInfo.InvariantCulture);
         }
     }
 }

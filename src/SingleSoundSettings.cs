@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace syleVel {
@@ -27,17 +28,17 @@ namespace syleVel {
 		}
 
 		public void Write(ref XmlTextWriter writer) {
-			// The floats are formatted with the current culture, and Read parses them with the
-			// same culture, so a file saved on a machine with a comma decimal separator may fail
-			// to load elsewhere.
-			writer.WriteAttributeString("SingleSound_Volume", m_volume.ToString());
-			writer.WriteAttributeString("SingleSound_Pitch", m_pitch.ToString());
+			// The floats are formatted and parsed with the invariant culture, so a file loads
+			// under any locale.
+
+			writer.WriteAttributeString("SingleSound_Volume", m_volume.ToString(CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("SingleSound_Pitch", m_pitch.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("SingleSound_Looping", m_bLooping.ToString());
 		}
 
 		public void Read(XmlNode node) {
-			m_volume = Convert.ToSingle(node.Attributes["SingleSound_Volume"].Value);
-			m_pitch = Convert.ToSingle(node.Attributes["SingleSound_Pitch"].Value);
+			m_volume = Convert.ToSingle(node.Attributes["SingleSound_Volume"].Value, CultureInfo.InvariantCulture);
+			m_pitch = Convert.ToSingle(node.Attributes["SingleSound_Pitch"].Value, CultureInfo.InvariantCulture);
 			m_bLooping = Convert.ToBoolean(node.Attributes["SingleSound_Looping"].Value);
 		}
 	}

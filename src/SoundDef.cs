@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace syleVel
@@ -150,18 +151,18 @@ namespace syleVel
         /// </summary>
         public void Write(ref XmlTextWriter writer)
         {
-            // Floats are written with the current culture, so files moved between locales can
-            // parse to different values or fail.
-            writer.WriteAttributeString("SoundDef_Volume", m_volume.ToString());
-            writer.WriteAttributeString("SoundDef_VolumeRnd", m_volumeRnd.ToString());
-            writer.WriteAttributeString("SoundDef_Pitch", m_pitch.ToString());
-            writer.WriteAttributeString("SoundDef_PitchRnd", m_pitchRnd.ToString());
+            // Floats are written with the invariant culture, so files move between locales.
+
+            writer.WriteAttributeString("SoundDef_Volume", m_volume.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SoundDef_VolumeRnd", m_volumeRnd.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SoundDef_Pitch", m_pitch.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SoundDef_PitchRnd", m_pitchRnd.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("SoundDef_SpawnTimeMin", m_spawnTimeMin.ToString());
             writer.WriteAttributeString("SoundDef_SpawnTimeMax", m_spawnTimeMax.ToString());
             writer.WriteAttributeString("SoundDef_TriggerDelayMin", m_triggerDelayMin.ToString());
             writer.WriteAttributeString("SoundDef_TriggerDelayMax", m_triggerDelayMax.ToString());
-            writer.WriteAttributeString("SoundDef_PositionRndMin", m_positionRndMin.ToString());
-            writer.WriteAttributeString("SoundDef_PositionRndMax", m_positionRndMax.ToString());
+            writer.WriteAttributeString("SoundDef_PositionRndMin", m_positionRndMin.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("SoundDef_PositionRndMax", m_positionRndMax.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("SoundDef_PlayCount", m_playCount.ToString());
             writer.WriteAttributeString("SoundDef_SpawnMax", m_spawnMax.ToString());
             writer.WriteAttributeString("SoundDef_PlayMode", ((int)m_playmode).ToString());
@@ -175,18 +176,18 @@ namespace syleVel
         /// </summary>
         public void Read(XmlNode node)
         {           
-            m_volume = Convert.ToSingle(node.Attributes["SoundDef_Volume"].Value);
-            m_volumeRnd = Convert.ToSingle(node.Attributes["SoundDef_VolumeRnd"].Value);
-            m_pitch = Convert.ToSingle(node.Attributes["SoundDef_Pitch"].Value);
-            m_pitchRnd = Convert.ToSingle(node.Attributes["SoundDef_PitchRnd"].Value);
+            m_volume = Convert.ToSingle(node.Attributes["SoundDef_Volume"].Value, CultureInfo.InvariantCulture);
+            m_volumeRnd = Convert.ToSingle(node.Attributes["SoundDef_VolumeRnd"].Value, CultureInfo.InvariantCulture);
+            m_pitch = Convert.ToSingle(node.Attributes["SoundDef_Pitch"].Value, CultureInfo.InvariantCulture);
+            m_pitchRnd = Convert.ToSingle(node.Attributes["SoundDef_PitchRnd"].Value, CultureInfo.InvariantCulture);
             m_spawnTimeMin = Convert.ToUInt32(node.Attributes["SoundDef_SpawnTimeMin"].Value);
             m_spawnTimeMax = Convert.ToUInt32(node.Attributes["SoundDef_SpawnTimeMax"].Value);
             // Trigger delays and play count are ushort, so saved values above 65535 throw an
             // OverflowException here.
             m_triggerDelayMin = Convert.ToUInt16(node.Attributes["SoundDef_TriggerDelayMin"].Value);
             m_triggerDelayMax = Convert.ToUInt16(node.Attributes["SoundDef_TriggerDelayMax"].Value);
-            m_positionRndMin = Convert.ToSingle(node.Attributes["SoundDef_PositionRndMin"].Value);
-            m_positionRndMax = Convert.ToSingle(node.Attributes["SoundDef_PositionRndMax"].Value);
+            m_positionRndMin = Convert.ToSingle(node.Attributes["SoundDef_PositionRndMin"].Value, CultureInfo.InvariantCulture);
+            m_positionRndMax = Convert.ToSingle(node.Attributes["SoundDef_PositionRndMax"].Value, CultureInfo.InvariantCulture);
             m_playCount = Convert.ToUInt16(node.Attributes["SoundDef_PlayCount"].Value);
             m_spawnMax = Convert.ToUInt32(node.Attributes["SoundDef_SpawnMax"].Value);
             // The cast does not validate, so a number outside the enum's members loads as an

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace syleVel
@@ -292,7 +293,8 @@ namespace syleVel
             writer.WriteAttributeString("TypeOfContainer", m_containerType.ToString());
             writer.WriteAttributeString("NewWorkUnitName", m_newWorkUnitName);
             writer.WriteAttributeString("ContainerName", m_containerName);
-            writer.WriteAttributeString("DefaultVoiceVolume", m_defaultVoiceVolume.ToString());
+            writer.WriteAttributeString("BusName", m_busName);
+            writer.WriteAttributeString("DefaultVoiceVolume", m_defaultVoiceVolume.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("DefaultVoicePitch", m_defaultVoicePitch.ToString());
             writer.WriteAttributeString("DefaultVoiceLPF", m_defaultVoiceLPF.ToString());
             writer.WriteAttributeString("DefaultVoiceHPF", m_defaultVoiceHPF.ToString());
@@ -335,6 +337,8 @@ namespace syleVel
                     m_comments.ContainerComment = node.Attributes["ContainerComment"].Value;
                     m_comments.AudioSourceComment = node.Attributes["AudioSourceComment"].Value;
                     m_bCreateEvents = Convert.ToBoolean(node.Attributes["CreateEvents"].Value);
+                    m_busName = node.Attributes["BusName"].Value;
+
                 }
                 catch (Exception)
                 {
@@ -345,7 +349,7 @@ namespace syleVel
                 m_containerType = (ContainerType)Enum.Parse(typeof(ContainerType), node.Attributes["TypeOfContainer"].Value);
                 m_newWorkUnitName = node.Attributes["NewWorkUnitName"].Value;
                 m_containerName = node.Attributes["ContainerName"].Value;
-                m_defaultVoiceVolume = Convert.ToDouble(node.Attributes["DefaultVoiceVolume"].Value);
+                m_defaultVoiceVolume = Convert.ToDouble(node.Attributes["DefaultVoiceVolume"].Value, CultureInfo.InvariantCulture);
                 m_defaultVoicePitch = Convert.ToInt32(node.Attributes["DefaultVoicePitch"].Value);
                 // DefaultVoiceLPF is read here but DefaultVoiceHPF is read inside the try block,
                 // so the two filters differ in how a bad value is handled.

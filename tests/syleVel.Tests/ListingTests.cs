@@ -60,7 +60,7 @@ namespace syleVel.Tests
         public void FmodDesignerProjectHoldsAnEventAndASoundDefinitionPerFile()
         {
             string folder = TestFiles.NewFolder();
-            string a = TestFiles.Wav(folder, "a.wav"), b = TestFiles.Wav(folder, "b.wav");
+            string a = TestFiles.Wav(folder, "a.wav"), b = TestFiles.Wav(folder, "b & é.wav");
             FMODDesignerOptions options = new FMODDesignerOptions { ExportPath = Path.Combine(folder, "game.fdp"), RunEditorAfterExport = false,
                 CreateSimpleEvents = true, CreateSoundDefs = true };
             string error;
@@ -70,6 +70,17 @@ namespace syleVel.Tests
             Assert.Equal("game", (string)project.Element("name"));
             Assert.Equal(2, project.Descendants("simpleevent").Count());
             Assert.Equal(new[] { a, b }, project.Descendants("waveform").Select(w => (string)w.Element("filename")).Distinct());
+
+            // A cancel at the sound bank step, with only the project element open, still closes it and the file.
+            AudioExporter.NewCompletionPercentageEventHandler cancel = (sender, e) => e.Cancel = e.Percentage == 60;
+            AudioExporter.NewCompletionPercentage += cancel;
+            try
+            {
+                Assert.False(AudioExporter.Export(new[] { a, b }, options, out error));
+            }
+            finally { AudioExporter.NewCompletionPercentage -= cancel; }
+            Assert.Empty(XDocument.Load(options.ExportPath).Root.Elements("soundbank"));
         }
+
     }
 }

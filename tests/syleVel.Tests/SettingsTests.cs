@@ -34,6 +34,7 @@ namespace syleVel.Tests
                     : t == typeof(bool) ? (object)!(bool)p.GetValue(target)
                     : t.IsEnum ? Enum.GetValues(t).Cast<object>().Last()
                     : t == typeof(Version) ? new Version(2019, 1)
+                    : t == typeof(float) || t == typeof(double) ? Convert.ChangeType(0.5, t)
                     : t.IsPrimitive ? Convert.ChangeType(3, t)
                     : null;
                 if (value != null)
@@ -46,19 +47,29 @@ namespace syleVel.Tests
         {
             Type[] classes = typeof(Options).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Options))).OrderBy(t => t.Name).ToArray();
             Assert.Equal(13, classes.Length);
-            foreach (Type type in classes)
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
             {
-                Options written = (Options)Activator.CreateInstance(type);
-                SetValues(written);
-                string xml = Write(written);
-                XmlDocument document = new XmlDocument();
-                document.LoadXml(xml);
+                foreach (Type type in classes)
+                {
+                    // Saved where the decimal separator is a comma, loaded where it is a dot.
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                    Options written = (Options)Activator.CreateInstance(type);
+                    SetValues(written);
+                    string xml = Write(written);
+                    XmlDocument document = new XmlDocument();
+                    document.LoadXml(xml);
 
-                Options read = (Options)Activator.CreateInstance(type);
-                read.Read(document.DocumentElement.FirstChild);
-                Assert.Equal(xml, Write(read));
-                Assert.Equal(written.ExportPath, read.ExportPath);
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                    Options read = (Options)Activator.CreateInstance(type);
+                    read.Read(document.DocumentElement.FirstChild);
+                    Assert.Equal(xml, Write(read));
+                    foreach (PropertyInfo p in type.GetProperties().Where(p => p.CanWrite && p.DeclaringType == type && (p.PropertyType == typeof(string) || p.PropertyType.IsPrimitive)))
+                        Assert.True(Equals(p.GetValue(written), p.GetValue(read)), type.Name + "." + p.Name);
+                }
             }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+
         }
 
         [Fact]
