@@ -595,8 +595,8 @@ namespace syleVel
                 m_writer.WriteAttributeString("Comment", m_options.Comments.TrackComment); 
             m_writer.WriteAttributeString("SynthType", "Track");
             m_writer.WriteAttributeString("ObjectColor", "200, 30, 100, 180");
-            m_writer.WriteAttributeString("Volume", m_options.TrackVolume.ToString("N2"));
-            m_writer.WriteAttributeString("VolumeRnd", m_options.TrackVolumeRandomRange.ToString("N2"));
+            m_writer.WriteAttributeString("Volume", m_options.TrackVolume.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
+            m_writer.WriteAttributeString("VolumeRnd", m_options.TrackVolumeRandomRange.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
             m_writer.WriteAttributeString("Pan3dSendCenter", "0");
             m_writer.WriteAttributeString("Pan3dSendLFE", "0");
             m_writer.WriteAttributeString("Pitch", m_options.TrackPitch.ToString());
@@ -710,8 +710,8 @@ namespace syleVel
             if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.Normal)
                 m_writer.WriteAttributeString("SilentMode", m_options.CueVoiceBehaviour.ToString());
             m_writer.WriteAttributeString("DisplayUnit", "Frame5994");
-            m_writer.WriteAttributeString("Volume", m_options.CueVolume.ToString("N2"));
-            m_writer.WriteAttributeString("VolumeRnd", m_options.CueVolumeRandomRange.ToString("N2"));
+            m_writer.WriteAttributeString("Volume", m_options.CueVolume.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
+            m_writer.WriteAttributeString("VolumeRnd", m_options.CueVolumeRandomRange.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
             m_writer.WriteAttributeString("Pitch", m_options.CuePitch.ToString());
             m_writer.WriteAttributeString("PitchRnd", m_options.CuePitchRandomRange.ToString());
             m_writer.WriteAttributeString("OrcaType", "CriMw.CriAtomCraft.AcCore.AcOoCueSynthCue");
@@ -1131,8 +1131,8 @@ namespace syleVel
             if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.Normal)
                 cue.SetAttribute("SilentMode", m_options.CueVoiceBehaviour.ToString());            
             cue.SetAttribute("DisplayUnit", "Frame5994");
-            cue.SetAttribute("Volume", m_options.CueVolume.ToString("N2"));
-            cue.SetAttribute("VolumeRnd", m_options.CueVolumeRandomRange.ToString("N2"));
+            cue.SetAttribute("Volume", m_options.CueVolume.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
+            cue.SetAttribute("VolumeRnd", m_options.CueVolumeRandomRange.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
             cue.SetAttribute("Pitch", m_options.CuePitch.ToString());            
             cue.SetAttribute("PitchRnd", m_options.CuePitchRandomRange.ToString());            
             cue.SetAttribute("OrcaType", "CriMw.CriAtomCraft.AcCore.AcOoCueSynthCue");
@@ -1152,8 +1152,8 @@ namespace syleVel
 
             track.SetAttribute("SynthType", "Track");
             track.SetAttribute("ObjectColor", "200, 30, 100, 180");
-            track.SetAttribute("Volume", m_options.TrackVolume.ToString("N2"));
-            track.SetAttribute("VolumeRnd", m_options.TrackVolumeRandomRange.ToString("N2"));
+            track.SetAttribute("Volume", m_options.TrackVolume.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
+            track.SetAttribute("VolumeRnd", m_options.TrackVolumeRandomRange.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
             track.SetAttribute("Pan3dSendCenter", "0");
             track.SetAttribute("Pan3dSendLFE", "0");
             track.SetAttribute("Pitch", m_options.TrackPitch.ToString());            
@@ -2443,8 +2443,8 @@ namespace syleVel
             m_writer.WriteAttributeString("OrcaName", "Track");
             m_writer.WriteAttributeString("SynthType", "Track");
             m_writer.WriteAttributeString("ObjectColor", "200, 30, 100, 180");
-            m_writer.WriteAttributeString("Volume", m_options.TrackVolume.ToString("N2"));
-            m_writer.WriteAttributeString("VolumeRnd", m_options.TrackVolumeRandomRange.ToString("N2"));
+            m_writer.WriteAttributeString("Volume", m_options.TrackVolume.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
+            m_writer.WriteAttributeString("VolumeRnd", m_options.TrackVolumeRandomRange.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
             m_writer.WriteAttributeString("Pan3dSendCenter", "0");
             m_writer.WriteAttributeString("Pan3dSendLFE", "0");
             m_writer.WriteAttributeString("Pitch", m_options.TrackPitch.ToString());            
@@ -2470,8 +2470,8 @@ namespace syleVel
             if (m_options.CueVoiceBehaviour != ADX2Options.VoiceBehaviour.Normal)
                 m_writer.WriteAttributeString("SilentMode", m_options.CueVoiceBehaviour.ToString());            
             m_writer.WriteAttributeString("DisplayUnit", "Frame5994");
-            m_writer.WriteAttributeString("Volume", m_options.CueVolume.ToString("N2"));
-            m_writer.WriteAttributeString("VolumeRnd", m_options.CueVolumeRandomRange.ToString("N2"));
+            m_writer.WriteAttributeString("Volume", m_options.CueVolume.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
+            m_writer.WriteAttributeString("VolumeRnd", m_options.CueVolumeRandomRange.ToString("N2", System.Globalization.CultureInfo.InvariantCulture));
             m_writer.WriteAttributeString("Pitch", m_options.CuePitch.ToString());
             m_writer.WriteAttributeString("PitchRnd", m_options.CuePitchRandomRange.ToString());           
             for (int i = 1; i <= 7; i++)

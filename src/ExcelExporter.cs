@@ -315,7 +315,7 @@ namespace syleVel
                 else if (obj.GetType().Name == "UInt16")
                     writer.WriteRaw(((UInt16)obj).ToString());
                 else
-                    writer.WriteRaw(((Single)obj).ToString("N3"));
+                    writer.WriteRaw(((Single)obj).ToString("F3", System.Globalization.CultureInfo.InvariantCulture));
             }
 
             writer.WriteEndElement();

@@ -50,6 +50,9 @@ namespace syleVel
         // stream in which the xml file is written
         private XmlTextWriter m_writer;
 
+        // the first file that could not be created, reported when the export ends
+        private string m_fileError;
+
         // the file(s) to export
         private string[] m_fileNames;
 
@@ -63,6 +66,7 @@ namespace syleVel
             // reads them rather than taking them as parameters.
             m_fileNames = fileNames;
             m_options = options;
+            m_fileError = null;
 
             // A null version means none was chosen, so it is detected from the project file at
             // ExportPath. All later branching on format depends on this value.
@@ -85,6 +89,12 @@ namespace syleVel
                 exportSucceeded = ExportV2(out errorText);
             }
 
+            // a file that could not be created fails the export
+            if (exportSucceeded && m_fileError != null)
+            {
+                exportSucceeded = false;
+                errorText = m_fileError;
+            }
             // display success when the export succeeded
             if (exportSucceeded)
             {
@@ -256,9 +266,10 @@ namespace syleVel
                 m_guidMasterFolder = GetMasterFolderGuid();
                 m_guidAudioBinMasterFolder = GetAudioBinMasterFolderGuid();
                 m_guidMixerMasterBus = GetMixerMasterBusGuid();
-                // A missing Return folder throws here. A folder with no readable MixerReturn only
-                // leaves the GUID empty.
+                // A missing Return folder, or one with no readable MixerReturn, aborts here.
                 m_guidMixerReturn = GetMixerReturnGuid();
+                if (m_guidMixerReturn == Guid.Empty)
+                    throw new Exception();
 
                 m_guidBankMasterFolder = GetBankMasterFolderGuid();
             }
@@ -690,14 +701,15 @@ namespace syleVel
                 filePath = m_folderAudioBin + "\\" + Path.GetFileNameWithoutExtension(fileName) + " {" + guidAudioFile.ToString() + "}" + ".audiofile";
             }
 
-            // The XML file is opened before the header check. A header failure therefore returns
-            // after the file was created.
+            // The XML file is opened before the header check. A header failure therefore closes
+            // it and returns after the file was created.
             CreateXMLFile(filePath);
 
             // get the audio header
             AudioFile audioHeader = AudioUtils.GetAudioHeader(fileName);
             if (audioHeader == null)
             {
+                m_writer.Close();
                 errorText = "Could not read the header of the file '" + fileName + "'. Make sure the file is here and that you have access rights.";
                 return false;
             }
@@ -736,11 +748,12 @@ namespace syleVel
                         // Passing null writes an empty name property with no value element.
                         WriteProperty("name", null);
                     }
-                    // These numbers are formatted with the current culture. In a culture that uses
-                    // a comma decimal separator, 44.1 is written as "44,1".
-                    WriteProperty("frequencyInKHz", sampleRateInKhz.ToString());
+                    // These numbers are formatted with the invariant culture, so 44.1 is written
+                    // as "44.1" whatever the machine's decimal separator.
+                    WriteProperty("frequencyInKHz", sampleRateInKhz.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     WriteProperty("channelCount", audioHeader.Channels.ToString());
-                    WriteProperty("length", lengthInSec.ToString());
+                    WriteProperty("length", lengthInSec.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
                     WriteProperty("lastModifiedDate", "0");
                     if (FMODStudioUtils.IsEqualOrOverVersion_1_8(m_options.Version))
                     {
@@ -1851,7 +1864,7 @@ namespace syleVel
                 // A standalone SingleSound sits on the timeline at 0, spanning the file's length
                 // in seconds.
                 WriteProperty("start", "0");
-                WriteProperty("length", lengthInSec.ToString());
+                WriteProperty("length", lengthInSec.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (m_options.GenerationMode == FMODStudioOptions.Mode.MultiSoundEvent
                   || m_options.GenerationMode == FMODStudioOptions.Mode.ScattererSoundEvent)
@@ -1870,8 +1883,8 @@ namespace syleVel
             // formatted with ToString. Looping therefore writes "True" or "False".
             WriteProperty("color", m_options.EventClipColor.ToString());
             WriteProperty("name", null);
-            WriteProperty("volume", m_options.SettingsSingleSound.Volume.ToString());
-            WriteProperty("pitch", m_options.SettingsSingleSound.Pitch.ToString());
+            WriteProperty("volume", m_options.SettingsSingleSound.Volume.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            WriteProperty("pitch", m_options.SettingsSingleSound.Pitch.ToString(System.Globalization.CultureInfo.InvariantCulture));
             WriteProperty("looping", m_options.SettingsSingleSound.Looping.ToString());
             WriteProperty("loadingMode", "0");
             WriteProperty("startOffset", "0");
@@ -2033,13 +2046,17 @@ namespace syleVel
         {
             try
             {
-                // On failure the old writer stays in m_writer. Callers go on writing to it.
                 m_writer = new XmlTextWriter(name, Encoding.UTF8);
             }
             catch
             {
+                // Callers go on writing, into nothing; the export then fails naming this file.
+                if (m_fileError == null)
+                    m_fileError = "Unable to create the file '" + name + "'. Please make sure its folder exists and that you have access rights.";
+                m_writer = new XmlTextWriter(Stream.Null, Encoding.UTF8);
                 return;
             }
+
             // Indented output with 4 spaces only affects layout. The content is identical either
             // way.
             m_writer.Formatting = System.Xml.Formatting.Indented;

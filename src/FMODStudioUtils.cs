@@ -92,27 +92,24 @@ namespace syleVel
             return false;
         }
 
-        /// <summary>
-        /// Uses Version equality, so any version not in this list counts as lower, including patch
-        /// releases such as 1.8.1.
-        /// </summary>
         public static bool IsLowerThanVersion_1_6(Version version)
         {
-            return version != Version_1_6 && version != Version_1_7 && version != Version_1_8 && version != Version_1_9 && version != Version_1_10 && version != Version_2_0;
+            return !(version >= Version_1_6);
         }
 
         /// <summary>
-        /// An exact match is required here too; 2.1 or 1.7.5 return false.
+        /// Versions are ordered, so 2.1 or 1.7.5 count as 1.7 and over too.
         /// </summary>
         public static bool IsEqualOrOverVersion_1_7(Version version)
         {
-            return version == Version_1_7 || version == Version_1_8 || version == Version_1_9 || version == Version_1_10 || version == Version_2_0;
+            return version >= Version_1_7;
         }
 
         public static bool IsEqualOrOverVersion_1_8(Version version)
         {
-            return version == Version_1_8 || version == Version_1_9 || version == Version_1_10 || version == Version_2_0;
+            return version >= Version_1_8;
         }
+
 
         /// <summary>
         /// Maps bank name to Guid. Any file that fails to parse makes the whole result null, not

@@ -1053,7 +1053,7 @@ namespace syleVel
       WriteComment(m_options.Comments.SoundComment);
 
       m_writer.WriteStartElement("PropertyList");
-      WriteProperty("Volume", "Real64", m_options.DefaultVoiceVolume.ToString());
+      WriteProperty("Volume", "Real64", m_options.DefaultVoiceVolume.ToString(System.Globalization.CultureInfo.InvariantCulture));
       WriteProperty("Pitch", "int32", m_options.DefaultVoicePitch.ToString());
       WriteProperty("Lowpass", "int16", m_options.DefaultVoiceLPF.ToString());
       WriteProperty("Highpass", "int16", m_options.DefaultVoiceHPF.ToString());
@@ -1145,7 +1145,7 @@ namespace syleVel
       // Dialogue sounds are flagged as voices, which the language-specific sources require.
       WriteProperty("IsVoice", "bool", "True");
       WriteProperty("VirtualVoiceQueueBehavior", "int16", "1");
-      WriteProperty("Volume", "Real64", m_options.DefaultVoiceVolume.ToString());
+      WriteProperty("Volume", "Real64", m_options.DefaultVoiceVolume.ToString(System.Globalization.CultureInfo.InvariantCulture));
       WriteProperty("Pitch", "int32", m_options.DefaultVoicePitch.ToString());
       WriteProperty("Lowpass", "int16", m_options.DefaultVoiceLPF.ToString());
       WriteProperty("Highpass", "int16", m_options.DefaultVoiceHPF.ToString());

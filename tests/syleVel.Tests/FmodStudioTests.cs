@@ -11,13 +11,15 @@ namespace syleVel.Tests
     {
         private const string Model = "Studio.02.00.00";
 
+        private static string model = Model;
+
         private static void Write(string folder, string path, string objectClass, string name = null)
         {
             string id = "{" + Guid.NewGuid() + "}";
             string property = name == null ? "" : "<property name=\"name\"><value>" + name + "</value></property>";
             Directory.CreateDirectory(Path.Combine(folder, Path.GetDirectoryName(path)));
             File.WriteAllText(Path.Combine(folder, path.Replace("*", id)),
-                "<objects serializationModel=\"" + Model + "\"><object class=\"" + objectClass + "\" id=\"" + id + "\">" + property + "</object></objects>");
+                "<objects serializationModel=\"" + model + "\"><object class=\"" + objectClass + "\" id=\"" + id + "\">" + property + "</object></objects>");
         }
 
         /// <summary>The smallest 2.0 project the exporter accepts; returns the .fspro path.</summary>
@@ -67,15 +69,23 @@ namespace syleVel.Tests
         {
             string project = MakeProject();
             string source = TestFiles.NewFolder();
-            string[] files = { TestFiles.Wav(source, "a.wav"), TestFiles.Wav(source, "b.wav") };
+            string[] files = { TestFiles.Wav(source, "a.wav"), TestFiles.Wav(source, "b.wav", frames: 22050) };
             string error;
-            Assert.True(AudioExporter.Export(files, Options(project, FMODStudioOptions.Mode.SingleSoundEvents), out error), error);
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(AudioExporter.Export(files, Options(project, FMODStudioOptions.Mode.SingleSoundEvents), out error), error);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
             string root = Path.GetDirectoryName(project);
             Assert.True(File.Exists(Path.Combine(root, "Assets/Foley/a.wav")));
             Assert.True(File.Exists(Path.Combine(root, "Assets/Foley/b.wav")));
             XElement[] audioFiles = Objects(project, "AudioFile", "AudioFile");
             Assert.Equal(new[] { "Foley/a.wav", "Foley/b.wav" }, audioFiles.Select(a => Property(a, "assetPath")).OrderBy(p => p));
+            Assert.All(audioFiles, a => Assert.Equal("44.1", Property(a, "frequencyInKHz")));
+            Assert.Equal(new[] { "0.1", "0.5" }, audioFiles.Select(a => Property(a, "length")).OrderBy(l => l));
             XElement[] events = Objects(project, "Event", "Event");
             Assert.Equal(2, events.Length);
 
@@ -124,7 +134,35 @@ namespace syleVel.Tests
         }
 
         [Fact]
+        public void AProjectNewerThan20IsReadFromItsMetadata()
+        {
+            model = "Studio.02.01.00";
+            try
+            {
+                Assert.Equal(new[] { "Master" }, FMODStudioUtils.GetBanks(MakeProject()).Keys);
+            }
+            finally { model = Model; }
+        }
+
+        [Fact]
+        public void AnEventFileThatCannotBeCreatedFailsTheExport()
+        {
+            string project = MakeProject();
+            // An event folder where no file can be made, even by root.
+            string events = Path.Combine(Path.GetDirectoryName(project), "Metadata/Event");
+            Directory.Delete(events);
+            System.Diagnostics.Process.Start("ln", "-s /proc \"" + events + "\"").WaitForExit();
+
+            string error;
+            Assert.False(AudioExporter.Export(new[] { TestFiles.Wav(TestFiles.NewFolder(), "a.wav") },
+                         Options(project, FMODStudioOptions.Mode.SingleSoundEvents), out error));
+            Assert.StartsWith("Unable to create the file '", error);
+        }
+
+        [Fact]
         public void ProjectWithoutAMixerReturnIsRefused()
+
+
         {
             string error;
             Assert.False(AudioExporter.Export(new[] { TestFiles.Wav(TestFiles.NewFolder(), "a.wav") },
