@@ -94,8 +94,8 @@ namespace syleVel
                 // Modify the work unit
                 if (m_options.Organization == ADX2Options.CueOrganization.MaterialsOnly)
                     m_bWorkUnitUseLocalMaterials = ADX2Utils.AreWorkUnitMaterialsLocal(m_options.WorkUnitName, m_options.ExportPath);
-                else
-                    UpdateWorkUnit(workUnitsFolder);
+                else if (UpdateWorkUnit(workUnitsFolder, out errorText) == false)
+                    return false;
 
                 if (m_bWorkUnitUseLocalMaterials == true)
                 {
@@ -571,7 +571,11 @@ namespace syleVel
             // CreateCueSheet writes nothing for a materials-only export, so a new work unit then
             // gets an empty cue sheet folder.
             if (CreateCueSheet(out errorText) == false)
+            {
+                m_writer.Close();
                 return false;
+            }
+
 
             m_writer.WriteEndElement(); // end cue sheet folder element
             m_writer.WriteEndElement(); // end Orca element
@@ -825,7 +829,7 @@ namespace syleVel
 
         #region Work Unit Modification
 
-        private void UpdateWorkUnit(string workUnitsFolder)
+        private bool UpdateWorkUnit(string workUnitsFolder, out string errorText)
         {         
             m_workUnitFolder = workUnitsFolder + Path.DirectorySeparatorChar + m_options.WorkUnitName;
             string workUnitFile = m_workUnitFolder + Path.DirectorySeparatorChar + m_options.WorkUnitName + ".atmcunit";
@@ -880,8 +884,8 @@ namespace syleVel
                 List<string> cueIDs = XmlUtils.RetrieveValuesForAttribute(ref xmlDoc, "CueID");
                 foreach (string strID in cueIDs)
                 {
-                    // Convert.ToUInt32 throws on a non-numeric CueID. The empty catch below then
-                    // drops the whole update and the file is left unsaved.
+                    // Convert.ToUInt32 throws on a non-numeric CueID. The catch below then
+                    // fails the export and the file is left unsaved.
                     uint id = Convert.ToUInt32(strID);
                     if (id > m_firstCueID)
                         m_firstCueID = id;
@@ -939,7 +943,11 @@ namespace syleVel
             }
             catch
             {
+                errorText = "Unable to update the work unit '" + workUnitFile + "'.";
+                return false;
             }
+            errorText = "";
+            return true;
         }
 
 
@@ -1306,8 +1314,8 @@ namespace syleVel
                 // Modify the existing work unit
                 if (m_options.Organization == ADX2Options.CueOrganization.MaterialsOnly)
                     m_bWorkUnitUseLocalMaterials = ADX2Utils.AreWorkUnitMaterialsLocal(m_options.WorkUnitName, m_options.ExportPath);
-                else
-                    UpdateWorkUnit(workUnitsFolder);
+                else if (UpdateWorkUnit(workUnitsFolder, out errorText) == false)
+                    return false;
 
                 // if materials are local, use the work unit's material info file and folder
                 if (m_bWorkUnitUseLocalMaterials == true)
@@ -1491,12 +1499,7 @@ namespace syleVel
                                 catch
                                 {
                                     errorText = "Unable to create subfolder: " + subFolder + Environment.NewLine + "Please make sure you have access rights.";
-                                    // When the folder cannot be created, the progress count is
-                                    // advanced by a whole list and the language's loop is left.
-                                    // The error text is later overwritten with an empty string on
-                                    // success.
-                                    count += files[files.Keys.FirstOrDefault()].Count;
-                                    break;
+                                    return false;
                                 }
                             }
                         }
@@ -1509,11 +1512,10 @@ namespace syleVel
                         }
                         catch
                         {
-                            // A failed copy only records text here and the loop continues. The
-                            // final return sets errorText to an empty string, so this message does
-                            // not reach the caller.
                             errorText = "Unable to copy file from: " + fileName + Environment.NewLine + "to: " + copyFile;
+                            return false;
                         }
+
                     }
 
                     count++;
@@ -2055,12 +2057,14 @@ namespace syleVel
             }
             catch
             {
+                reader.Close();
                 errorText = "Unable to write the file: \n" + m_options.ExportPath + "\nMake sure that the file is not read-only, and that you have access rights.";
                 return false;
             }
 
             string line = "";
             string projectName = "";
+
             while ((line = reader.ReadLine()) != null)
             {
                 // Every line of the backup is copied verbatim first. Waveforms and cue sheets are
@@ -2087,7 +2091,13 @@ namespace syleVel
                     m_materialRootPath = m_materialRootPath + Path.DirectorySeparatorChar + line.Substring(start, end - start);
 
                     if (CopySampleFiles(m_materialRootPath, fileNames, out errorText) == false)
+                    {
+                        // the project is put back as it was before the export
+                        reader.Close();
+                        m_writer.Close();
+                        File.Copy(backupFile, m_options.ExportPath, true);
                         return false;
+                    }
                 }
 
                 if (line.Contains("AcOoUserFolder"))
@@ -2099,7 +2109,12 @@ namespace syleVel
                     m_materialRootName = GetOrcaName(line);
 
                     if (WriteWaveforms(fileNames, out errorText) == false)
+                    {
+                        reader.Close();
+                        m_writer.Close();
+                        File.Copy(backupFile, m_options.ExportPath, true);
                         return false;
+                    }
                 }
 
                 else if (line.Contains("AcOoCueSheetFolder"))
@@ -2181,10 +2196,14 @@ namespace syleVel
 
             m_materialRootPath = Path.GetDirectoryName(m_options.ExportPath) + Path.DirectorySeparatorChar + "Materials";
             if (CopySampleFiles(m_materialRootPath, fileNames, out errorText) == false)
+            {
+                m_writer.Close();
                 return false;
+            }
 
 
             m_writer.WriteStartElement("Orca");
+
             m_writer.WriteAttributeString("OrcaName", "GlobalSettings");
             m_writer.WriteAttributeString("OoUniqId", Guid.NewGuid().ToString());
             m_writer.WriteAttributeString("OrcaType", "CriMw.CriAtomCraft.AcCore.AcOoGlobalFolder");
@@ -2336,7 +2355,10 @@ namespace syleVel
             m_writer.WriteAttributeString("OrcaType", "CriMw.CriAtomCraft.AcCore.AcOoWaveformFolder");
 
             if (WriteWaveforms(fileNames, out errorText) == false)
+            {
+                m_writer.Close();
                 return false;
+            }
 
             m_writer.WriteEndElement();
 

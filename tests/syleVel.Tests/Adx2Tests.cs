@@ -95,6 +95,11 @@ namespace syleVel.Tests
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(project), "Materials/b.wav")));
             Assert.Equal(new[] { "/a.wav", "/b.wav" }, OfType(Path.ChangeExtension(project, ".materialinfo"), "AcOoWaveform").Select(w => (string)w.Attribute("SrcFilePath")));
             Assert.Equal(new[] { "Old" }, ADX2Utils.GetWorkUnitNames(project));
+
+            // A work unit whose cue IDs cannot be read is left as it was, and the export fails.
+            File.WriteAllText(unit, File.ReadAllText(unit).Replace("CueID=\"4\"", "CueID=\"x\""));
+            Assert.False(AudioExporter.Export(files, options, out error));
+            Assert.Equal("Unable to update the work unit '", error.Substring(0, 32));
         }
 
         [Fact]
@@ -158,6 +163,12 @@ namespace syleVel.Tests
             string materials = Path.Combine(Path.GetDirectoryName(project), "WorkUnits/Voices/Materials");
             Assert.True(File.Exists(Path.Combine(materials, "hi_en.wav")));
             Assert.True(File.Exists(Path.Combine(materials, "vo_hi_jp.wav")));
+
+            // A file that cannot be copied fails the export.
+            files["Japanese"][0] = Path.Combine(jp, "gone.wav");
+            Assert.False(AudioExporter.ExportDialogue(files, extra, options, out error));
+            Assert.StartsWith("Unable to copy file from: " + files["Japanese"][0], error);
+
         }
     }
 }
