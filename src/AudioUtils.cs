@@ -107,7 +107,7 @@ namespace syleVel
                     fileInfo.SampleRate = (float)audioFile.SampleRate;
                     fileInfo.NumChannels = audioFile.Channels;
                 }
-                else if (fileExt == ".aif")
+                else if (fileExt == ".aif" || fileExt == ".aiff")
                 {
                     fileInfo = new AudioFileInfo(AudioFormat.Aiff);
                     fileInfo.SampleRate = (float)audioFile.SampleRate;

@@ -198,10 +198,12 @@ namespace syleVel {
 
 									File.Copy(fileNames[fileIndex + column], waveName, true);
 								} catch {
+									textWriter.Close();
 									errorText = "Unable to copy the file: \n" + fileNames[fileIndex + column] +
 												"\nMake sure that the file is not already open, that it is not read-only, and that you have access rights.";
 									return false;
 								}
+
 							}
 							textWriter.WriteLine("<td>");
 							bool hasLoop = false;
@@ -293,8 +295,7 @@ namespace syleVel {
 
 		/// <summary>
 		/// Renders a 256x128 mono view of the file, saves it as a JPEG named after the file without
-		/// its extension, and returns the saved path. Files that share a base name overwrite each
-		/// other's picture.
+		/// its extension, made unique as the copies are, and returns the saved path.
 		/// </summary>
 		private string CreateWaveformPicture(string fileName, string imagesFolder, ref HTMLOptions options) {
 			bool hasLoop = false;
@@ -313,17 +314,18 @@ namespace syleVel {
 			displayParams.ColorPreset = options.WaveColors;
 			Rectangle clipRect = new Rectangle(0, 0, 256, 128);
 
-			Bitmap bmp = SignalDisplayRenderer.
-									Render(System.Drawing.Graphics.
-										   FromImage(new Bitmap(256, 128)),
-										   ref clipRect,
-										   ref displayParams);
-			Graphics g = Graphics.FromImage(bmp);
-			// Nicely frame it.
-			g.DrawRectangle(new Pen(Color.Black, 2), clipRect);
+			Bitmap bmp;
+			using (Bitmap canvas = new Bitmap(256, 128))
+			using (Graphics canvasGraphics = Graphics.FromImage(canvas))
+				bmp = SignalDisplayRenderer.Render(canvasGraphics, ref clipRect, ref displayParams);
+			using (Graphics g = Graphics.FromImage(bmp))
+			using (Pen pen = new Pen(Color.Black, 2))
+				// Nicely frame it.
+				g.DrawRectangle(pen, clipRect);
 
-			string imagePath = imagesFolder + Path.GetFileNameWithoutExtension(fileName) + ".jpg";
+			string imagePath = EnsureUniqueFileName(imagesFolder + Path.GetFileNameWithoutExtension(fileName) + ".jpg");
 			bmp.Save(imagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
+			bmp.Dispose();
 
 			return imagePath;
 		}

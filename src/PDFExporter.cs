@@ -364,7 +364,9 @@ namespace syleVel
                 // page area by DrawImage. A border is drawn onto the bitmap before it is placed.
                 System.Drawing.Rectangle signalRect = new System.Drawing.Rectangle(0, 0, 1024, 1024);
                 System.Drawing.Bitmap signalBmp = SignalDisplayRenderer.Render(null, ref signalRect, ref signalParams);
-                System.Drawing.Graphics.FromImage(signalBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
+                using (System.Drawing.Graphics border = System.Drawing.Graphics.FromImage(signalBmp))
+                using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f))
+                    border.DrawRectangle(pen, signalRect);
                
                                 
                 double width;
@@ -440,7 +442,9 @@ namespace syleVel
 
             System.Drawing.Rectangle signalRect = new System.Drawing.Rectangle(0, 0, 1024, 1024);
             System.Drawing.Bitmap signalBmp = SignalDisplayRenderer.Render(null, ref signalRect, ref signalParams);
-            System.Drawing.Graphics.FromImage(signalBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
+            using (System.Drawing.Graphics border = System.Drawing.Graphics.FromImage(signalBmp))
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f))
+                border.DrawRectangle(pen, signalRect);
 
             double x = grid[0, 0];
             double y = grid[0, 1];
@@ -449,9 +453,7 @@ namespace syleVel
             String infoString = AudioUtils.BuildWaveInfoString(data);
             PDFUtils.DrawString(gfx, infoString, x, y + height + 0.02, width, 0.05, fontDescInfo, XStringFormats.Center);
             infoString = AudioUtils.BuildFileInfoString(fileName);
-            // These two info lines are only 0.01 apart in page fraction, so their 0.05-high boxes
-            // overlap on the page.
-            PDFUtils.DrawString(gfx, infoString, x, y + height + 0.03, width, 0.05, fontDescInfo, XStringFormats.Center);
+            PDFUtils.DrawString(gfx, infoString, x, y + height + 0.04, width, 0.05, fontDescInfo, XStringFormats.Center);
 
             //Spectrogram display
             Spectrogram spectrogram = new Spectrogram(signalParams.Signals[0].Data, 1024, 512, WindowType.Hamming, signalParams.Signals[0].SampleRate);
@@ -465,7 +467,9 @@ namespace syleVel
             // The same 1024 by 1024 rectangle is reused so that all three images have the same
             // size.
             System.Drawing.Bitmap spectrogramBmp = SpectrogramDisplayRenderer.Render(null, ref signalRect, ref spectrogramParams, 1);
-            System.Drawing.Graphics.FromImage(spectrogramBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
+            using (System.Drawing.Graphics border = System.Drawing.Graphics.FromImage(spectrogramBmp))
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f))
+                border.DrawRectangle(pen, signalRect);
 
             x = grid[1, 0];
             y = grid[1, 1];
@@ -480,7 +484,9 @@ namespace syleVel
             spectralBandsParameters.AnalysisSettings.NumBands = 20;
             spectralBandsParameters.ColorPreset = options.SpectralBandsColors;
             System.Drawing.Bitmap spectralBandsBmp = SpectralBandsDisplayRenderer.Render(null, ref signalRect, ref spectralBandsParameters);
-            System.Drawing.Graphics.FromImage(spectralBandsBmp).DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f), signalRect);
+            using (System.Drawing.Graphics border = System.Drawing.Graphics.FromImage(spectralBandsBmp))
+            using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Black, 2.0f))
+                border.DrawRectangle(pen, signalRect);
 
             x = grid[2, 0];
             y = grid[2, 1];

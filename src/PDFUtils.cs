@@ -19,8 +19,9 @@ namespace syleVel {
 		}
 
 		/// <summary>
-		/// Shrinks the font by delta until every line fits in width. If delta is 0 or negative and
-		/// a line is too wide, this never ends.
+		/// Shrinks the font by delta until every line fits in width, or until a further step would
+		/// bring the size to zero. If delta is 0 or negative and a line is too wide, this never
+		/// ends.
 		/// </summary>
 		public static XFont GetFittingFont(XGraphics gfx, string[] lines, XFont font, double width, double delta) {
 			bool valid = false;
@@ -29,6 +30,8 @@ namespace syleVel {
 				valid = true;
 				foreach (string line in lines) {
 					if (gfx.MeasureString(line, font).Width > width) {
+						if (fontSize <= delta)
+							return font;
 						fontSize -= delta;
 						font = new XFont(font.Name, fontSize, font.Style);
 						valid = false;
@@ -51,27 +54,28 @@ namespace syleVel {
 			XImage xImg = ToXImage(img);
 
 			// Centres the image using XImage.Size, while the draw below sizes it from pixels at 72
-			// points per inch.
+			// points per inch. The translation is undone after the draw.
+			XGraphicsState state = gfx.Save();
 			gfx.TranslateTransform((gfx.PageSize.Width - xImg.Size.Width) / 2.0,
 								   (gfx.PageSize.Height - xImg.Size.Height) / 2.0);
 
 			double width = xImg.PixelWidth * 72.0 / xImg.HorizontalResolution;
-			// Both dimensions use the horizontal resolution.
-			double height = xImg.PixelHeight * 72.0 / xImg.HorizontalResolution;
+			double height = xImg.PixelHeight * 72.0 / xImg.VerticalResolution;
 
 			gfx.DrawImage(xImg, 0, 0, width, height);
+			gfx.Restore(state);
 		}
 
 		public static void DrawImage(XGraphics gfx, Image img, double posx, double posy) {
 			XImage xImg = ToXImage(img);
 
 			double width = xImg.PixelWidth * 72.0 / xImg.HorizontalResolution;
-			double height = xImg.PixelHeight * 72.0 / xImg.HorizontalResolution;
+			double height = xImg.PixelHeight * 72.0 / xImg.VerticalResolution;
 
-			// The page fraction is also scaled by 72 over the image DPI, so at 144 DPI, posx 0.5
-			// lands at a quarter of the page width.
-			double x = gfx.PageSize.Width * posx * 72.0 / xImg.HorizontalResolution;
-			double y = gfx.PageSize.Height * posy * 72.0 / xImg.VerticalResolution;
+			// The page fraction places the image whatever its DPI: posx 0.5 is half the page width.
+			double x = gfx.PageSize.Width * posx;
+			double y = gfx.PageSize.Height * posy;
+
 			gfx.DrawImage(xImg, x, y, width, height);
 		}
 

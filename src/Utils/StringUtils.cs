@@ -4,13 +4,13 @@ namespace syleVel.Utils
     static class StringUtils
     {
         /// <summary>
-        /// Parsed as culture-dependent floats, so "2017.10" equals "2017.1", and a comma-decimal
-        /// culture can misread "2017.1".
+        /// Compared part by part as versions, so "2017.10" is higher than "2017.9" under any
+        /// culture.
         /// </summary>
         public static bool IsVersionEqualOrHigherThan(string currentVersion, string referenceVersion)
         {
-            float version1 = Convert.ToSingle(currentVersion);
-            float version2 = Convert.ToSingle(referenceVersion);
+            Version version1 = new Version(currentVersion);
+            Version version2 = new Version(referenceVersion);
 
             return version1 >= version2;
         }

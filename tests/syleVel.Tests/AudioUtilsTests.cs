@@ -19,7 +19,7 @@ namespace syleVel.Tests
 
         [Theory]
         [InlineData("w.wav")]
-        [InlineData("w.aif")]
+        [InlineData("w.aiff")]
         public void WrittenFileReadsBackWithItsHeaderAndSamples(string name)
         {
             string path = Path.Combine(TestFiles.NewFolder(), name);

@@ -59,15 +59,17 @@ namespace syleVel.Tests
         public void HtmlCatalogueHasAnIndexPagesPicturesAndCopies(bool copy)
         {
             string source = TestFiles.NewFolder(), target = TestFiles.NewFolder();
-            string[] files = new[] { "h1.wav", "h2.wav", "H3.WAV" }.Select(n => TestFiles.Wav(source, n)).ToArray();
+            string[] files = new[] { "h1.wav", "h1.aif", "H3.WAV" }.Select(n => TestFiles.Wav(source, n)).ToArray();
             HTMLOptions options = new HTMLOptions { ExportPath = target, RunEditorAfterExport = false, SamplesPerPage = 2, CopyFilesLocally = copy };
             string error;
             Assert.True(AudioExporter.Export(files, options, out error), error);
 
             Assert.Equal(new[] { "index.htm", "page1.htm", "page2.htm" }, Directory.GetFiles(target, "*.htm").Select(Path.GetFileName).OrderBy(n => n));
-            Assert.Equal(new[] { "h1.jpg", "h2.jpg", "H3.jpg" }, Directory.GetFiles(Path.Combine(target, "Images")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
+            // Two files of one base name get a picture each.
+            Assert.Equal(new[] { "h1.jpg", "h1_2.jpg", "H3.jpg" }, Directory.GetFiles(Path.Combine(target, "Images")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
             if (copy)
-                Assert.Equal(new[] { "h1.wav", "h2.wav", "H3.WAV" }, Directory.GetFiles(Path.Combine(target, "Audio")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
+                Assert.Equal(new[] { "h1.aif", "h1.wav", "H3.WAV" }, Directory.GetFiles(Path.Combine(target, "Audio")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
+
             string page2 = File.ReadAllText(Path.Combine(target, "page2.htm"));
             Assert.Contains("H3.jpg", page2);
             // The download link and the player name the same file, the copy or else the source.
