@@ -27,7 +27,7 @@ namespace syleVel
             try
             {
                 // Start a new Excel file
-                writer = new XmlTextWriter(options.ExportPath, Encoding.ASCII);
+                writer = new XmlTextWriter(options.ExportPath, Encoding.UTF8);
             }
             catch
             {
@@ -159,7 +159,7 @@ namespace syleVel
 
         /// <summary>
         /// Writes one row's cells. Their order must match ExportHeader. If reading the file info
-        /// fails, its two cells are skipped and later cells shift left under the wrong headers.
+        /// fails, its two cells are left empty so later cells stay under their headers.
         /// </summary>
         public void Export(ref XmlTextWriter writer, ref ExcelOptions options, string fileName)
         {
@@ -178,7 +178,12 @@ namespace syleVel
                     ExportCell(ref writer, "Cell", (uint)file.Length);
                     ExportCell(ref writer, "Cell", timeStamp);
                 }
-                catch { }
+                catch
+                {
+                    ExportCell(ref writer, "Cell", "");
+                    ExportCell(ref writer, "Cell", "");
+                }
+
             }
 
             if (options.ExportAudioInfo)

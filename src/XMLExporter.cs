@@ -114,8 +114,8 @@ namespace syleVel
             m_writer.WriteStartElement("file");
             m_writer.WriteAttributeString("path", fileName);
 
-            // On an exception the fileInfo element may be left open; the WriteEndElement below
-            // then closes it instead of the file element.
+            // On an exception the fileInfo or audioInfo element is left open; the catch closes
+            // it, so a missing file gets an empty one and the file element still closes below.
             try
             {
                 if (m_options.ExportFileInfo)
@@ -149,9 +149,11 @@ namespace syleVel
             }
             catch
             {
+                m_writer.WriteEndElement();
             }
 
             m_writer.WriteEndElement();
+
         }
         #endregion
 

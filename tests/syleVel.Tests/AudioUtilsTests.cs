@@ -101,7 +101,7 @@ namespace syleVel.Tests
         {
             string folder = TestFiles.NewFolder();
             string a = TestFiles.Wav(folder, "a.wav", frames: 1000, channels: 1, sampleRate: 8000);
-            string b = TestFiles.Wav(folder, "b.wav", frames: 500);
+            string b = TestFiles.Wav(folder, "b \u00e9.wav", frames: 500);
             ExcelOptions options = new ExcelOptions { ExportPath = Path.Combine(folder, "list.xml"), RunEditorAfterExport = false,
                 ExportAudioInfo = true, ExportFileInfo = true };
             string error;

@@ -13,16 +13,19 @@ namespace syleVel.Tests
         public void XmlListingHasOneFileNodePerFileWithItsSize()
         {
             string folder = TestFiles.NewFolder();
-            string a = TestFiles.Wav(folder, "a.wav"), b = TestFiles.Wav(folder, "b.wav", frames: 100);
+            string a = TestFiles.Wav(folder, "a.wav"), b = TestFiles.Wav(folder, "b.wav", frames: 100), gone = Path.Combine(folder, "gone.wav");
             XMLOptions options = new XMLOptions { ExportPath = Path.Combine(folder, "list.xml"), RunEditorAfterExport = false };
             string error;
-            Assert.True(AudioExporter.Export(new[] { a, b }, options, out error), error);
+            Assert.True(AudioExporter.Export(new[] { a, gone, b }, options, out error), error);
 
+            // A missing file gets an empty fileInfo and the next file stays beside it.
             XElement[] files = XDocument.Load(options.ExportPath).Root.Elements("file").ToArray();
-            Assert.Equal(new[] { a, b }, files.Select(f => (string)f.Attribute("path")));
-            Assert.Equal(new FileInfo(b).Length.ToString(), (string)files[1].Element("fileInfo").Element("fileSize").Attribute("value"));
+            Assert.Equal(new[] { a, gone, b }, files.Select(f => (string)f.Attribute("path")));
+            Assert.Empty(files[1].Element("fileInfo").Elements());
+            Assert.Equal(new FileInfo(b).Length.ToString(), (string)files[2].Element("fileInfo").Element("fileSize").Attribute("value"));
             Assert.Equal(new[] { "44100", "16", "2", "200" },
-                         new[] { "sampleRate", "bitDepth", "channels", "samples" }.Select(n => (string)files[1].Element("audioInfo").Element(n).Attribute("value")));
+                         new[] { "sampleRate", "bitDepth", "channels", "samples" }.Select(n => (string)files[2].Element("audioInfo").Element(n).Attribute("value")));
+
         }
 
         [Theory]
