@@ -78,9 +78,9 @@ namespace syleVel
             lines.Insert(pos++, "    \"_clip\": {");
             lines.Insert(pos++, "      \"__uuid__\": \"" + m_uuID.ToString() + "\"");
             lines.Insert(pos++, "    },");
-            // Volume is formatted with the current culture, so on a comma-decimal locale it comes
-            // out as "0,5".
-            lines.Insert(pos++, "    \"_volume\": " + options.Volume.ToString().ToLower() + ",");
+            // Volume is formatted with the invariant culture, so JSON gets "0.5" on any locale.
+            lines.Insert(pos++, "    \"_volume\": " + options.Volume.ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower() + ",");
+
             // bool.ToString gives "True"/"False"; lowering gives the JSON literals true/false.
             lines.Insert(pos++, "    \"_mute\": " + options.Muted.ToString().ToLower() + ",");
             lines.Insert(pos++, "    \"_loop\": " + options.Looped.ToString().ToLower() + ",");

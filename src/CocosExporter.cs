@@ -108,6 +108,7 @@ namespace syleVel
 
             // iterate over all files.
             m_dictAudioGuids = new Dictionary<string, Guid>();
+            HashSet<string> targetFileNames = new HashSet<string>();
 
             for(uint i=0;i<fileNames.Length;++i)
             {
@@ -115,10 +116,15 @@ namespace syleVel
                 try
                 {
                     string targetFileName              = m_targetPath + Path.GetFileName(fileNames[i]);
+                    // A second file of the same name in this export gets a numbered name, so the
+                    // first keeps its copy and uuid.
+                    for (int n = 2; !targetFileNames.Add(targetFileName); n++)
+                        targetFileName = m_targetPath + Path.GetFileNameWithoutExtension(fileNames[i]) + "_" + n + Path.GetExtension(fileNames[i]);
 
-                    // Overwrites a same-named file in the target, and its .meta then gets a new
-                    // uuid.
+                    // Overwrites a same-named file left by an earlier export, and its .meta then
+                    // gets a new uuid.
                     File.Copy(fileNames[i], targetFileName, true);
+
                                                       
                     // generate a -.meta file for the copied file.
                     Guid assetGuid = Guid.NewGuid(); // create a new GUID for the file being created (and add it to the dictionary).

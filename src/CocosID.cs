@@ -50,7 +50,8 @@ namespace syleVel
         public static Guid ConvertStringIDToGuid(string stringID)
         {
             // FromBase64String needs the '=' padding back that ConvertGuidToStringID removes.
-            return new Guid(Convert.FromBase64String(stringID));
+            return new Guid(Convert.FromBase64String(stringID + new string('=', (4 - stringID.Length % 4) % 4)));
+
         }
 
         public static string ConvertGuidToStringID(Guid guid)

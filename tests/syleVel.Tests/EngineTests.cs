@@ -77,18 +77,28 @@ namespace syleVel.Tests
         public void CocosAddsANodeAndAnAudioSourcePerFileToTheScene()
         {
             string project = MakeCocosProject();
-            string source = TestFiles.NewFolder();
-            string[] files = { TestFiles.Wav(source, "a.wav"), TestFiles.Wav(source, "b.wav") };
+            // Two files of one name from two folders, written where the decimal separator is a comma.
+            string[] files = { TestFiles.Wav(TestFiles.NewFolder(), "a.wav"), TestFiles.Wav(TestFiles.NewFolder(), "a.wav") };
+            CocosOptions options = Options(project, CocosOptions.Objects.OneNodePerAudioAsset);
+            options.Volume = 0.5f;
             string error;
-            Assert.True(AudioExporter.Export(files, Options(project, CocosOptions.Objects.OneNodePerAudioAsset), out error), error);
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(AudioExporter.Export(files, options, out error), error);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
             string sounds = Path.Combine(project, "assets/sounds");
-            string[] uuids = files.Select(f => (string)Json(Path.Combine(sounds, Path.GetFileName(f) + ".meta")).Single(e => e.Name == "uuid")).ToArray();
+            string[] uuids = new[] { "a.wav", "a_2.wav" }.Select(f => (string)Json(Path.Combine(sounds, f + ".meta")).Single(e => e.Name == "uuid")).ToArray();
             XElement[] scene = Json(Path.Combine(project, "assets/main.fire"));
             Assert.Equal(7, scene.Length);
             Assert.Equal(new[] { "2", "3", "5" }, scene[1].Element("_children").Elements().Select(c => (string)c.Element("__id__")));
-            Assert.Equal(new[] { "a", "b" }, new[] { scene[3], scene[5] }.Select(n => (string)n.Element("_name")));
+            Assert.Equal(new[] { "a", "a" }, new[] { scene[3], scene[5] }.Select(n => (string)n.Element("_name")));
             Assert.Equal(uuids, new[] { scene[4], scene[6] }.Select(s => (string)s.Element("_clip").Element("__uuid__")));
+            Assert.Equal("0.5", (string)scene[4].Element("_volume"));
+
             Assert.Equal(new[] { "3", "5" }, new[] { scene[4], scene[6] }.Select(s => (string)s.Element("node").Element("__id__")));
             Assert.Equal(File.ReadAllText(Path.Combine(project, "assets/main.fire")),
                          File.ReadAllText(Path.Combine(project, "library/imports/" + SceneGuid.Substring(0, 2) + "/" + SceneGuid + ".json")));
