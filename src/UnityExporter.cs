@@ -29,9 +29,12 @@ namespace syleVel
                 errorText = "The export path does not include the 'Assets' folder.";
                 return false;
             }
-            // The folder names below are appended with no separator, so ExportPath has to end with
-            // one for the Resources folder to be created inside it.
+            // The folder and file names below are appended with no separator, so one is added
+            // when ExportPath does not end with it.
             string exportPath = options.ExportPath;
+            if (!exportPath.EndsWith("\\") && !exportPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                exportPath += Path.DirectorySeparatorChar;
+
             if (options.WriteScript)
             {
                 // The generated script loads clips with Resources.Load, which only finds assets
@@ -242,9 +245,8 @@ namespace syleVel
             m_writer.WriteLine("                break;");
             m_writer.WriteLine("            case PlayingMode.Shuffle:");
             m_writer.WriteLine("                int newIndex = lastIndex;");
-            // Draws again until the index differs from the last one; with a single clip, once
-            // lastIndex is 0 no other index can come up, so the loop never ends.
-            m_writer.WriteLine("                while (lastIndex == (newIndex = Random.Range(0, audioClips.Length))) { }");
+            // Draws again until the index differs from the last one; a single clip is drawn once.
+            m_writer.WriteLine("                while (lastIndex == (newIndex = Random.Range(0, audioClips.Length)) && audioClips.Length > 1) { }");
             m_writer.WriteLine("                lastIndex = newIndex;");
             m_writer.WriteLine("                break;");
             m_writer.WriteLine("            case PlayingMode.FullRandom:");
@@ -349,9 +351,9 @@ namespace syleVel
             m_writer.WriteLine("            break;");
             m_writer.WriteLine("        case PlayingMode.Shuffle:");
             m_writer.WriteLine("            var newIndex : int = lastIndex;");
-            // Same redraw rule as the C# script, so a single clip makes this loop run forever once
-            // lastIndex is 0.
-            m_writer.WriteLine("            while (lastIndex == newIndex)");
+            // Same redraw rule as the C# script: a single clip is drawn once.
+            m_writer.WriteLine("            while (newIndex == -1 || (lastIndex == newIndex && audioClips.Length > 1))");
+
             m_writer.WriteLine("                newIndex = Random.Range(0, audioClips.Length);");
             m_writer.WriteLine("            lastIndex = newIndex;");
             m_writer.WriteLine("            break;");

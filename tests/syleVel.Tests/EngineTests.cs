@@ -18,7 +18,7 @@ namespace syleVel.Tests
             string root = TestFiles.NewFolder(), source = TestFiles.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Game/Assets/Sounds"));
             string[] files = { TestFiles.Wav(source, "hit.wav"), TestFiles.Wav(source, "miss.wav") };
-            UnityOptions options = new UnityOptions { ExportPath = root + "\\Game\\Assets\\Sounds\\", RunEditorAfterExport = false,
+            UnityOptions options = new UnityOptions { ExportPath = root + "\\Game\\Assets\\Sounds", RunEditorAfterExport = false,
                 WriteScript = true, TypeOfScript = type, ScriptPath = Path.Combine(root, "Game/Assets/Player.cs"),
                 LoadingType = UnityOptions.LoadType.StreamFromDisc, LoadInBackground = true };
             string error;
