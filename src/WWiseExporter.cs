@@ -17,6 +17,8 @@ namespace syleVel
     Guid m_guidDefaultConversionSettings = Guid.Empty;
 
     XmlTextWriter m_writer;
+    // the first file that could not be created, reported when the export ends
+    string m_fileError;
     WWiseOptions m_options;
     int m_schemaVersion;
 
@@ -34,6 +36,7 @@ namespace syleVel
       AudioExporter.OnNewCompletionPercentage(0.0f);
 
       m_options = options;
+      m_fileError = null;
 
       if (m_options.Version == null)
       {
@@ -167,6 +170,11 @@ namespace syleVel
       }
 
       AudioExporter.OnNewCompletionPercentage(100.0f);
+      if (m_fileError != null)
+      {
+        errorText = m_fileError;
+        return false;
+      }
       errorText = "Export successful.";
       return true;
 
@@ -176,6 +184,7 @@ namespace syleVel
       AudioExporter.OnNewCompletionPercentage(0.0f);
 
       m_options = options;
+      m_fileError = null;
 
       if (m_options.Version == null)
       {
@@ -339,6 +348,11 @@ namespace syleVel
       }
 
       AudioExporter.OnNewCompletionPercentage(100.0f);
+      if (m_fileError != null)
+      {
+        errorText = m_fileError;
+        return false;
+      }
       errorText = "Dialogue export successful.";
       return true;
 
@@ -865,7 +879,7 @@ namespace syleVel
       m_writer.WriteStartElement("Value");
       m_writer.WriteAttributeString("Platform", "Linked");
       //0 is for sequence
-      m_writer.WriteRaw("0");
+      m_writer.WriteString("0");
       m_writer.WriteEndElement();
       m_writer.WriteEndElement();
       m_writer.WriteEndElement();
@@ -1010,9 +1024,9 @@ namespace syleVel
       if (comment != "")
       {
         m_writer.WriteStartElement("Comment");
-        // WriteRaw does not escape the text, so the comment must already be valid XML content. An
-        // empty string writes no Comment element.
-        m_writer.WriteRaw(comment);
+        // The text is escaped for XML. An empty string writes no Comment element.
+
+        m_writer.WriteString(comment);
         m_writer.WriteEndElement();
       }
     }
@@ -1081,12 +1095,12 @@ namespace syleVel
       WriteComment(m_options.Comments.AudioSourceComment);
       m_writer.WriteStartElement("Language");
       // Sound-effect sources always use the "SFX" language, whatever the project languages are.
-      m_writer.WriteRaw("SFX");
+      m_writer.WriteString("SFX");
       m_writer.WriteEndElement();
       m_writer.WriteStartElement("AudioFile");
       // The source refers to the file by name only. It relies on the copy into Originals\sfx made
       // earlier.
-      m_writer.WriteRaw(Path.GetFileName(fileName));
+      m_writer.WriteString(Path.GetFileName(fileName));
       m_writer.WriteEndElement();
 
       m_writer.WriteEndElement();
@@ -1209,12 +1223,12 @@ namespace syleVel
           m_writer.WriteStartElement("Language");
           // The language text must match a project language name. It is the same key used for the
           // Originals\Voices subfolder.
-          m_writer.WriteRaw(language);
+          m_writer.WriteString(language);
           m_writer.WriteEndElement();
           m_writer.WriteStartElement("AudioFile");
           // Only the file name is written, resolved against the language subfolder the file was
           // copied into.
-          m_writer.WriteRaw(Path.GetFileName(fileName));
+          m_writer.WriteString(Path.GetFileName(fileName));
           m_writer.WriteEndElement();
 
           m_writer.WriteEndElement();
@@ -1368,7 +1382,7 @@ namespace syleVel
       m_writer.WriteAttributeString("Type", type);
       m_writer.WriteStartElement("ValueList");
       m_writer.WriteStartElement("Value");
-      m_writer.WriteRaw(value);
+      m_writer.WriteString(value);
       m_writer.WriteEndElement();
       m_writer.WriteEndElement();
       m_writer.WriteEndElement();
@@ -1385,8 +1399,6 @@ namespace syleVel
 
     void CreateXMLFile(string name)
     {
-      // If the file cannot be created, m_writer keeps its previous value and no error reaches the
-      // caller.
       try
       {
         //Create a new XML file
@@ -1394,7 +1406,10 @@ namespace syleVel
       }
       catch
       {
-        //Error
+        // Callers go on writing, into nothing; the export then fails naming this file.
+        if (m_fileError == null)
+          m_fileError = "Unable to create the file '" + name + "'. Please make sure its folder exists and that you have access rights.";
+        m_writer = new XmlTextWriter(System.IO.Stream.Null, System.Text.Encoding.UTF8);
         return;
       }
 

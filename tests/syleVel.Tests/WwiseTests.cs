@@ -43,7 +43,7 @@ namespace syleVel.Tests
         {
             string project = MakeProject();
             string source = TestFiles.NewFolder();
-            string[] files = { TestFiles.Wav(source, "step 1.wav"), TestFiles.Wav(source, "step2.wav") };
+            string[] files = { TestFiles.Wav(source, "step & 1.wav"), TestFiles.Wav(source, "step2.wav") };
             WWiseOptions options = new WWiseOptions { ExportPath = project, RunEditorAfterExport = false, NewWorkUnitName = "Steps",
                 ContainerName = "Footsteps", TypeOfContainer = WWiseOptions.ContainerType.RandomContainer, CreateEvents = true, BusName = "Music" };
             string error;
@@ -55,10 +55,11 @@ namespace syleVel.Tests
             XElement container = unit.Descendants("RandomSequenceContainer").Single();
             Assert.Equal("Footsteps", (string)container.Attribute("Name"));
             XElement[] sounds = container.Descendants("Sound").ToArray();
-            Assert.Equal(new[] { "step 1", "step2" }, sounds.Select(s => (string)s.Attribute("Name")));
+            Assert.Equal(new[] { "step & 1", "step2" }, sounds.Select(s => (string)s.Attribute("Name")));
+            Assert.Equal("step & 1.wav", (string)sounds[0].Descendants("AudioFile").Single());
             Assert.All(unit.Descendants().Where(e => e.Attribute("ShortID") != null), e => Assert.NotEqual("0", (string)e.Attribute("ShortID")));
             Assert.Equal(MusicBus, (string)container.Descendants("Reference").First(r => (string)r.Attribute("Name") == "OutputBus").Element("ObjectRef").Attribute("ID"));
-            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(project), "Originals/sfx/step 1.wav")));
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(project), "Originals/sfx/step & 1.wav")));
 
             XElement target = Load(project, "Events/Steps.wwu").Descendants("ObjectRef").Single();
             Assert.Equal((string)container.Attribute("ID"), (string)target.Attribute("ID"));
@@ -66,7 +67,22 @@ namespace syleVel.Tests
         }
 
         [Fact]
+        public void AWorkUnitThatCannotBeCreatedFailsTheExport()
+        {
+            // An events folder where no file can be made, even by root.
+            string project = MakeProject();
+            string events = Path.Combine(Path.GetDirectoryName(project), "Events");
+            Directory.Delete(events);
+            System.Diagnostics.Process.Start("ln", "-s /proc \"" + events + "\"").WaitForExit();
+            string error;
+            Assert.False(AudioExporter.Export(new[] { TestFiles.Wav(TestFiles.NewFolder(), "a.wav") },
+                new WWiseOptions { ExportPath = project, RunEditorAfterExport = false, NewWorkUnitName = "One", CreateEvents = true }, out error));
+            Assert.StartsWith("Unable to create the file '", error);
+        }
+
+        [Fact]
         public void ShortIDIsTheFnv1HashOfTheObjectsGuid()
+
         {
             string project = MakeProject();
             WWiseOptions options = new WWiseOptions { ExportPath = project, RunEditorAfterExport = false, NewWorkUnitName = "One" };
