@@ -30,7 +30,8 @@ namespace syleVel
 
             // else verify it's a valid project.
             // Check out the top lines of the file..
-            string secondLine = File.ReadAllLines(projectFile)[1].Trim(new char[]{' '});
+            string[] projectLines = File.ReadAllLines(projectFile);
+            string secondLine = projectLines.Length > 1 ? projectLines[1].Trim(new char[]{' '}) : "";
             if(secondLine != "\"engine\": \"cocos2d-html5\"," && secondLine != "\"engine\": \"cocos-creator-js\",")
             {
                 errorText = "The header of the project file was not recognized.";
@@ -92,7 +93,8 @@ namespace syleVel
             string[] lines = File.ReadAllLines(sceneFile);
 
             // is the first line a [ and the second a { and third is a "\"__type__\": \"cc.SceneAsset\"?.
-            if(lines[0] != "[" || lines[1] != "  {" || lines[2] != "    \"__type__\": \"cc.SceneAsset\",")
+            if(lines.Length < 3 || lines[0] != "[" || lines[1] != "  {" || lines[2] != "    \"__type__\": \"cc.SceneAsset\",")
+
                 return false;
 
             return true;
