@@ -576,7 +576,6 @@ namespace syleVel
                 return false;
             }
 
-
             m_writer.WriteEndElement(); // end cue sheet folder element
             m_writer.WriteEndElement(); // end Orca element
             m_writer.WriteEndElement(); // end Orca Tree element
@@ -1515,7 +1514,6 @@ namespace syleVel
                             errorText = "Unable to copy file from: " + fileName + Environment.NewLine + "to: " + copyFile;
                             return false;
                         }
-
                     }
 
                     count++;
@@ -2064,7 +2062,6 @@ namespace syleVel
 
             string line = "";
             string projectName = "";
-
             while ((line = reader.ReadLine()) != null)
             {
                 // Every line of the backup is copied verbatim first. Waveforms and cue sheets are
@@ -2203,7 +2200,6 @@ namespace syleVel
 
 
             m_writer.WriteStartElement("Orca");
-
             m_writer.WriteAttributeString("OrcaName", "GlobalSettings");
             m_writer.WriteAttributeString("OoUniqId", Guid.NewGuid().ToString());
             m_writer.WriteAttributeString("OrcaType", "CriMw.CriAtomCraft.AcCore.AcOoGlobalFolder");

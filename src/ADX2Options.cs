@@ -281,7 +281,6 @@ namespace syleVel
 
 					this.m_cueBusMap = node.Attributes["CueBusMap"].Value;
 					this.m_cueCategory = node.Attributes["CueCategory"].Value;
-
 				}
 				catch (System.Exception)
 				{

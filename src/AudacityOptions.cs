@@ -110,7 +110,6 @@ namespace syleVel
                     m_startPosition = Convert.ToSingle(node.Attributes["StartPosition"].Value, CultureInfo.InvariantCulture);
                     m_offset        = Convert.ToSingle(node.Attributes["Offset"].Value, CultureInfo.InvariantCulture);
                     m_headerText    = node.Attributes["HeaderText"].Value;
-
                 }
                 catch(Exception)
                     { }

@@ -138,7 +138,6 @@ namespace syleVel
                         application.Start();
                     }
                 }
-
                 catch
                 {
                     errorText = "Could not run the editor after export.";
@@ -279,7 +278,6 @@ namespace syleVel
                     errorText = "Could not run the editor after export.";
                     return false;
                 }
-
             }
 
             OnExportFinished(new EventArgs());

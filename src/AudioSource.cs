@@ -80,7 +80,6 @@ namespace syleVel
             lines.Insert(pos++, "    },");
             // Volume is formatted with the invariant culture, so JSON gets "0.5" on any locale.
             lines.Insert(pos++, "    \"_volume\": " + options.Volume.ToString(System.Globalization.CultureInfo.InvariantCulture).ToLower() + ",");
-
             // bool.ToString gives "True"/"False"; lowering gives the JSON literals true/false.
             lines.Insert(pos++, "    \"_mute\": " + options.Muted.ToString().ToLower() + ",");
             lines.Insert(pos++, "    \"_loop\": " + options.Looped.ToString().ToLower() + ",");

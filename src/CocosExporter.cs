@@ -124,7 +124,6 @@ namespace syleVel
                     // Overwrites a same-named file left by an earlier export, and its .meta then
                     // gets a new uuid.
                     File.Copy(fileNames[i], targetFileName, true);
-
                                                       
                     // generate a -.meta file for the copied file.
                     Guid assetGuid = Guid.NewGuid(); // create a new GUID for the file being created (and add it to the dictionary).

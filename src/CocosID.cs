@@ -51,7 +51,6 @@ namespace syleVel
         {
             // FromBase64String needs the '=' padding back that ConvertGuidToStringID removes.
             return new Guid(Convert.FromBase64String(stringID + new string('=', (4 - stringID.Length % 4) % 4)));
-
         }
 
         public static string ConvertGuidToStringID(Guid guid)

@@ -124,7 +124,6 @@ namespace syleVel
             writer.WriteAttributeString("NodeName",        m_nodeName);
             // Volume is written and read with the invariant culture, so settings load under any
             // locale.
-
             writer.WriteAttributeString("Volume",          m_volume.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("Muted",           m_bMuted.ToString());
             writer.WriteAttributeString("Looped",          m_bLooped.ToString());

@@ -94,7 +94,6 @@ namespace syleVel
 
             // is the first line a [ and the second a { and third is a "\"__type__\": \"cc.SceneAsset\"?.
             if(lines.Length < 3 || lines[0] != "[" || lines[1] != "  {" || lines[2] != "    \"__type__\": \"cc.SceneAsset\",")
-
                 return false;
 
             return true;

@@ -183,7 +183,6 @@ namespace syleVel
                     ExportCell(ref writer, "Cell", "");
                     ExportCell(ref writer, "Cell", "");
                 }
-
             }
 
             if (options.ExportAudioInfo)

@@ -636,7 +636,6 @@ namespace syleVel
                 // Overwrites any file already at the path. The text is written as UTF-8 without a
                 // byte-order mark.
                 m_writer = new StreamWriter(path, false, new System.Text.UTF8Encoding(false));
-
             }
             catch
             {

@@ -753,7 +753,6 @@ namespace syleVel
                     WriteProperty("frequencyInKHz", sampleRateInKhz.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     WriteProperty("channelCount", audioHeader.Channels.ToString());
                     WriteProperty("length", lengthInSec.ToString(System.Globalization.CultureInfo.InvariantCulture));
-
                     WriteProperty("lastModifiedDate", "0");
                     if (FMODStudioUtils.IsEqualOrOverVersion_1_8(m_options.Version))
                     {
@@ -2056,7 +2055,6 @@ namespace syleVel
                 m_writer = new XmlTextWriter(Stream.Null, Encoding.UTF8);
                 return;
             }
-
             // Indented output with 4 spaces only affects layout. The content is identical either
             // way.
             m_writer.Formatting = System.Xml.Formatting.Indented;

@@ -121,7 +121,6 @@ namespace syleVel {
 				// Settings saved before the note was stored keep the current note.
 				if (node.Attributes["TextNote"] != null)
 					m_textNote = node.Attributes["TextNote"].Value;
-
 				// The single-sound values are read as flat attributes of the same Exporter node.
 				m_settingsSingleSound.Read(node);
 			}

@@ -110,7 +110,6 @@ namespace syleVel
             return version >= Version_1_8;
         }
 
-
         /// <summary>
         /// Maps bank name to Guid. Any file that fails to parse makes the whole result null, not
         /// just that bank. Duplicate names keep the first Guid found.

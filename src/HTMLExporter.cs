@@ -203,7 +203,6 @@ namespace syleVel {
 												"\nMake sure that the file is not already open, that it is not read-only, and that you have access rights.";
 									return false;
 								}
-
 							}
 							textWriter.WriteLine("<td>");
 							bool hasLoop = false;

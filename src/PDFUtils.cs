@@ -75,7 +75,6 @@ namespace syleVel {
 			// The page fraction places the image whatever its DPI: posx 0.5 is half the page width.
 			double x = gfx.PageSize.Width * posx;
 			double y = gfx.PageSize.Height * posy;
-
 			gfx.DrawImage(xImg, x, y, width, height);
 		}
 

@@ -262,7 +262,6 @@ namespace syleVel
             m_fadeOutTime = Convert.ToUInt16(node.Attributes["SimpleEvent_FadeOutTime"].Value);
             m_priority = Convert.ToUInt16(node.Attributes["SimpleEvent_Priority"].Value);
             m_maxPlaybacks = Convert.ToUInt32(node.Attributes["SimpleEvent_MaxPlaybacks"].Value);
-
             m_stealPriority = Convert.ToUInt16(node.Attributes["SimpleEvent_StealPriority"].Value);
             m_maxPlaybackBehavior = (MaxPlaybackBehaviour)Convert.ToUInt16(node.Attributes["SimpleEvent_MaxPlaybackBehaviour"].Value);
             m_notes = node.Attributes["SimpleEvent_Notes"].Value;

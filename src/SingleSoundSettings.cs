@@ -30,7 +30,6 @@ namespace syleVel {
 		public void Write(ref XmlTextWriter writer) {
 			// The floats are formatted and parsed with the invariant culture, so a file loads
 			// under any locale.
-
 			writer.WriteAttributeString("SingleSound_Volume", m_volume.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("SingleSound_Pitch", m_pitch.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("SingleSound_Looping", m_bLooping.ToString());

@@ -152,7 +152,6 @@ namespace syleVel
         public void Write(ref XmlTextWriter writer)
         {
             // Floats are written with the invariant culture, so files move between locales.
-
             writer.WriteAttributeString("SoundDef_Volume", m_volume.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("SoundDef_VolumeRnd", m_volumeRnd.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("SoundDef_Pitch", m_pitch.ToString(CultureInfo.InvariantCulture));

@@ -34,7 +34,6 @@ namespace syleVel
             string exportPath = options.ExportPath;
             if (!exportPath.EndsWith("\\") && !exportPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 exportPath += Path.DirectorySeparatorChar;
-
             if (options.WriteScript)
             {
                 // The generated script loads clips with Resources.Load, which only finds assets
@@ -353,7 +352,6 @@ namespace syleVel
             m_writer.WriteLine("            var newIndex : int = lastIndex;");
             // Same redraw rule as the C# script: a single clip is drawn once.
             m_writer.WriteLine("            while (newIndex == -1 || (lastIndex == newIndex && audioClips.Length > 1))");
-
             m_writer.WriteLine("                newIndex = Random.Range(0, audioClips.Length);");
             m_writer.WriteLine("            lastIndex = newIndex;");
             m_writer.WriteLine("            break;");

@@ -1025,7 +1025,6 @@ namespace syleVel
       {
         m_writer.WriteStartElement("Comment");
         // The text is escaped for XML. An empty string writes no Comment element.
-
         m_writer.WriteString(comment);
         m_writer.WriteEndElement();
       }

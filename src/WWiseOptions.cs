@@ -338,7 +338,6 @@ namespace syleVel
                     m_comments.AudioSourceComment = node.Attributes["AudioSourceComment"].Value;
                     m_bCreateEvents = Convert.ToBoolean(node.Attributes["CreateEvents"].Value);
                     m_busName = node.Attributes["BusName"].Value;
-
                 }
                 catch (Exception)
                 {

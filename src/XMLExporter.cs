@@ -153,7 +153,6 @@ namespace syleVel
             }
 
             m_writer.WriteEndElement();
-
         }
         #endregion
 

@@ -168,7 +168,6 @@ namespace syleVel.Tests
             files["Japanese"][0] = Path.Combine(jp, "gone.wav");
             Assert.False(AudioExporter.ExportDialogue(files, extra, options, out error));
             Assert.StartsWith("Unable to copy file from: " + files["Japanese"][0], error);
-
         }
     }
 }

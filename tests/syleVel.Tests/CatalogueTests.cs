@@ -69,7 +69,6 @@ namespace syleVel.Tests
             Assert.Equal(new[] { "h1.jpg", "h1_2.jpg", "H3.jpg" }, Directory.GetFiles(Path.Combine(target, "Images")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
             if (copy)
                 Assert.Equal(new[] { "h1.aif", "h1.wav", "H3.WAV" }, Directory.GetFiles(Path.Combine(target, "Audio")).Select(Path.GetFileName).OrderBy(n => n.ToLower()));
-
             string page2 = File.ReadAllText(Path.Combine(target, "page2.htm"));
             Assert.Contains("H3.jpg", page2);
             // The download link and the player name the same file, the copy or else the source.

@@ -98,7 +98,6 @@ namespace syleVel.Tests
             Assert.Equal(new[] { "a", "a" }, new[] { scene[3], scene[5] }.Select(n => (string)n.Element("_name")));
             Assert.Equal(uuids, new[] { scene[4], scene[6] }.Select(s => (string)s.Element("_clip").Element("__uuid__")));
             Assert.Equal("0.5", (string)scene[4].Element("_volume"));
-
             Assert.Equal(new[] { "3", "5" }, new[] { scene[4], scene[6] }.Select(s => (string)s.Element("node").Element("__id__")));
             Assert.Equal(File.ReadAllText(Path.Combine(project, "assets/main.fire")),
                          File.ReadAllText(Path.Combine(project, "library/imports/" + SceneGuid.Substring(0, 2) + "/" + SceneGuid + ".json")));

@@ -148,10 +148,7 @@ namespace syleVel.Tests
         public void AnEventFileThatCannotBeCreatedFailsTheExport()
         {
             string project = MakeProject();
-            // An event folder where no file can be made, even by root.
-            string events = Path.Combine(Path.GetDirectoryName(project), "Metadata/Event");
-            Directory.Delete(events);
-            System.Diagnostics.Process.Start("ln", "-s /proc \"" + events + "\"").WaitForExit();
+            TestFiles.MakeUnwritable(Path.Combine(Path.GetDirectoryName(project), "Metadata/Event"));
 
             string error;
             Assert.False(AudioExporter.Export(new[] { TestFiles.Wav(TestFiles.NewFolder(), "a.wav") },
@@ -161,8 +158,6 @@ namespace syleVel.Tests
 
         [Fact]
         public void ProjectWithoutAMixerReturnIsRefused()
-
-
         {
             string error;
             Assert.False(AudioExporter.Export(new[] { TestFiles.Wav(TestFiles.NewFolder(), "a.wav") },

@@ -25,7 +25,6 @@ namespace syleVel.Tests
             Assert.Equal(new FileInfo(b).Length.ToString(), (string)files[2].Element("fileInfo").Element("fileSize").Attribute("value"));
             Assert.Equal(new[] { "44100", "16", "2", "200" },
                          new[] { "sampleRate", "bitDepth", "channels", "samples" }.Select(n => (string)files[2].Element("audioInfo").Element(n).Attribute("value")));
-
         }
 
         [Theory]
@@ -84,6 +83,5 @@ namespace syleVel.Tests
             finally { AudioExporter.NewCompletionPercentage -= cancel; }
             Assert.Empty(XDocument.Load(options.ExportPath).Root.Elements("soundbank"));
         }
-
     }
 }

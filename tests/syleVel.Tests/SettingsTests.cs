@@ -69,7 +69,6 @@ namespace syleVel.Tests
                 }
             }
             finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
-
         }
 
         [Fact]

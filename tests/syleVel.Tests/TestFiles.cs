@@ -14,6 +14,13 @@ namespace syleVel.Tests
             return path;
         }
 
+        /// <summary>Replaces an empty folder with a link to /proc, where no file can be made, even by root.</summary>
+        public static void MakeUnwritable(string folder)
+        {
+            Directory.Delete(folder);
+            System.Diagnostics.Process.Start("ln", "-s /proc \"" + folder + "\"").WaitForExit();
+        }
+
         /// <summary>A 16-bit PCM WAV holding a sine of the given frequency on every channel.</summary>
         public static string Wav(string folder, string name, int frames = 4410, int channels = 2,
                                  int sampleRate = 44100, double frequency = 440, double amplitude = 0.5)

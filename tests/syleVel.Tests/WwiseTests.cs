@@ -69,11 +69,9 @@ namespace syleVel.Tests
         [Fact]
         public void AWorkUnitThatCannotBeCreatedFailsTheExport()
         {
-            // An events folder where no file can be made, even by root.
             string project = MakeProject();
-            string events = Path.Combine(Path.GetDirectoryName(project), "Events");
-            Directory.Delete(events);
-            System.Diagnostics.Process.Start("ln", "-s /proc \"" + events + "\"").WaitForExit();
+            TestFiles.MakeUnwritable(Path.Combine(Path.GetDirectoryName(project), "Events"));
+
             string error;
             Assert.False(AudioExporter.Export(new[] { TestFiles.Wav(TestFiles.NewFolder(), "a.wav") },
                 new WWiseOptions { ExportPath = project, RunEditorAfterExport = false, NewWorkUnitName = "One", CreateEvents = true }, out error));
@@ -82,7 +80,6 @@ namespace syleVel.Tests
 
         [Fact]
         public void ShortIDIsTheFnv1HashOfTheObjectsGuid()
-
         {
             string project = MakeProject();
             WWiseOptions options = new WWiseOptions { ExportPath = project, RunEditorAfterExport = false, NewWorkUnitName = "One" };
