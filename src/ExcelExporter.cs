@@ -189,6 +189,13 @@ namespace syleVel
             {
                 bool MonoConverted;
                 AudioFile audioFile = AudioUtils.GetAudioData(fileName, null, out MonoConverted);
+                // A file that cannot be read leaves its audio cells empty, as the file info does.
+                if (audioFile == null)
+                {
+                    for (int i = 0; i < 5; i++)
+                        ExportCell(ref writer, "Cell", "");
+                    return;
+                }
 
                 ExportCell(ref writer, "Cell", audioFile.SampleRate);
                 ExportCell(ref writer, "Cell", (uint)audioFile.BitDepth);

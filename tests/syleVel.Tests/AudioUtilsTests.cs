@@ -101,11 +101,11 @@ namespace syleVel.Tests
         {
             string folder = TestFiles.NewFolder();
             string a = TestFiles.Wav(folder, "a.wav", frames: 1000, channels: 1, sampleRate: 8000);
-            string b = TestFiles.Wav(folder, "b \u00e9.wav", frames: 500);
+            string b = TestFiles.Wav(folder, "b \u00e9.wav", frames: 500), gone = Path.Combine(folder, "gone.wav");
             ExcelOptions options = new ExcelOptions { ExportPath = Path.Combine(folder, "list.xml"), RunEditorAfterExport = false,
                 ExportAudioInfo = true, ExportFileInfo = true };
             string error;
-            Assert.True(AudioExporter.Export(new[] { a, b }, options, out error), error);
+            Assert.True(AudioExporter.Export(new[] { a, gone, b }, options, out error), error);
 
             XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
             string[][] rows = XDocument.Load(options.ExportPath).Descendants(ss + "Row")
@@ -113,6 +113,8 @@ namespace syleVel.Tests
             Assert.Equal(new[] { a, new FileInfo(a).Length.ToString(), "8000", "16", "1", "2000", "1000" },
                          rows.Single(r => r[0] == a).Where((c, i) => i != 2));
             Assert.Equal(new[] { "44100", "16", "2", "2000", "1000" }, rows.Single(r => r[0] == b).Skip(3));
+            // A missing file keeps its empty cells, so the next row's figures stay under their headers.
+            Assert.Equal(new[] { gone, "", "", "", "", "", "", "" }, rows.Single(r => r[0] == gone));
         }
     }
 }
