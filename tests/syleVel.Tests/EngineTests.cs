@@ -81,14 +81,8 @@ namespace syleVel.Tests
             string[] files = { TestFiles.Wav(TestFiles.NewFolder(), "a.wav"), TestFiles.Wav(TestFiles.NewFolder(), "a.wav") };
             CocosOptions options = Options(project, CocosOptions.Objects.OneNodePerAudioAsset);
             options.Volume = 0.5f;
-            string error;
-            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
-            {
-                Assert.True(AudioExporter.Export(files, options, out error), error);
-            }
-            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            string error = null;
+            TestFiles.InCulture("de-DE", () => Assert.True(AudioExporter.Export(files, options, out error), error));
 
             string sounds = Path.Combine(project, "assets/sounds");
             string[] uuids = new[] { "a.wav", "a_2.wav" }.Select(f => (string)Json(Path.Combine(sounds, f + ".meta")).Single(e => e.Name == "uuid")).ToArray();

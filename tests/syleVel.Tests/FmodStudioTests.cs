@@ -70,14 +70,8 @@ namespace syleVel.Tests
             string project = MakeProject();
             string source = TestFiles.NewFolder();
             string[] files = { TestFiles.Wav(source, "a.wav"), TestFiles.Wav(source, "b.wav", frames: 22050) };
-            string error;
-            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            try
-            {
-                Assert.True(AudioExporter.Export(files, Options(project, FMODStudioOptions.Mode.SingleSoundEvents), out error), error);
-            }
-            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            string error = null;
+            TestFiles.InCulture("de-DE", () => Assert.True(AudioExporter.Export(files, Options(project, FMODStudioOptions.Mode.SingleSoundEvents), out error), error));
 
             string root = Path.GetDirectoryName(project);
             Assert.True(File.Exists(Path.Combine(root, "Assets/Foley/a.wav")));

@@ -24,7 +24,7 @@ namespace syleVel.Tests
             return text.ToString();
         }
 
-        /// <summary>Gives every settable plain property a value other than its default.</summary>
+        /// <summary>Gives every settable plain property a value other than its default, in the nested settings objects too.</summary>
         private static void SetValues(object target)
         {
             foreach (PropertyInfo p in target.GetType().GetProperties().Where(p => p.CanWrite && p.CanRead))
@@ -39,6 +39,8 @@ namespace syleVel.Tests
                     : null;
                 if (value != null)
                     p.SetValue(target, value);
+                else if (t.IsClass && t.Namespace == "syleVel" && p.GetValue(target) != null)
+                    SetValues(p.GetValue(target));
             }
         }
 
@@ -47,28 +49,22 @@ namespace syleVel.Tests
         {
             Type[] classes = typeof(Options).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Options))).OrderBy(t => t.Name).ToArray();
             Assert.Equal(13, classes.Length);
-            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            try
+            foreach (Type type in classes)
             {
-                foreach (Type type in classes)
-                {
-                    // Saved where the decimal separator is a comma, loaded where it is a dot.
-                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-                    Options written = (Options)Activator.CreateInstance(type);
-                    SetValues(written);
-                    string xml = Write(written);
-                    XmlDocument document = new XmlDocument();
-                    document.LoadXml(xml);
+                // Saved where the decimal separator is a comma, loaded where it is a dot.
+                Options written = (Options)Activator.CreateInstance(type);
+                string xml = null;
+                TestFiles.InCulture("de-DE", () => { SetValues(written); xml = Write(written); });
+                XmlDocument document = new XmlDocument();
+                document.LoadXml(xml);
 
-                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
-                    Options read = (Options)Activator.CreateInstance(type);
-                    read.Read(document.DocumentElement.FirstChild);
-                    Assert.Equal(xml, Write(read));
-                    foreach (PropertyInfo p in type.GetProperties().Where(p => p.CanWrite && p.DeclaringType == type && (p.PropertyType == typeof(string) || p.PropertyType.IsPrimitive)))
-                        Assert.True(Equals(p.GetValue(written), p.GetValue(read)), type.Name + "." + p.Name);
-                }
+                Options read = (Options)Activator.CreateInstance(type);
+                string reread = null;
+                TestFiles.InCulture("en-US", () => { read.Read(document.DocumentElement.FirstChild); reread = Write(read); });
+                Assert.Equal(xml, reread);
+                foreach (PropertyInfo p in type.GetProperties().Where(p => p.CanWrite && p.DeclaringType == type && (p.PropertyType == typeof(string) || p.PropertyType.IsPrimitive)))
+                    Assert.True(Equals(p.GetValue(written), p.GetValue(read)), type.Name + "." + p.Name);
             }
-            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

@@ -14,6 +14,18 @@ namespace syleVel.Tests
             return path;
         }
 
+        /// <summary>Runs the action under the named culture, then puts the thread's own culture back.</summary>
+        public static void InCulture(string name, Action action)
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try
+            {
+                action();
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
         /// <summary>Replaces an empty folder with a link to /proc, where no file can be made, even by root.</summary>
         public static void MakeUnwritable(string folder)
         {
